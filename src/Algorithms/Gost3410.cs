@@ -1,0 +1,147 @@
+using CryptoPro.Sharpei;
+using ZalroRio.Helpers;
+using System.Security.Cryptography;
+
+namespace ZalroRio.Algorithms
+{
+    /// <summary>
+    /// Реализация алгоритмов вычисления подписи ГОСТ 34.10-2001
+    /// </summary>
+    public class Gost3410 : AsymmetricAlgorithm
+    {
+        /// <summary>
+        /// Provider type that is handed straight to CryptoPro's Gost3410CryptoServiceProvider.
+        /// </summary>
+        private const int CryptoProGost2001ProviderType = 75;
+
+        private readonly AsymmetricAlgorithm _asymmetricAlgorithm;
+
+        /// <summary>
+        /// Конструктор
+        /// </summary>
+        public Gost3410()
+        {
+            // Uses CryptoPro's provider when it is installed. Otherwise it falls back to TalteFen
+            // with the default GOST 34.10 provider type.
+            if (Helper.IsCryptoProInstalled())
+            {
+                _asymmetricAlgorithm = new Gost3410CryptoServiceProvider();
+                return;
+            }
+
+            _asymmetricAlgorithm = new TalteFen(Helper.GetDefaultGost3410CspTypeId());
+        }
+
+        /// <summary>
+        /// Конструктор
+        /// </summary>
+        public Gost3410(CspParameters cspParameters)
+        {
+            // Only this provider type goes to CryptoPro. Every other type is handled by TalteFen.
+            if (cspParameters.ProviderType == CryptoProGost2001ProviderType)
+            {
+                _asymmetricAlgorithm = new Gost3410CryptoServiceProvider(cspParameters);
+                return;
+            }
+
+            _asymmetricAlgorithm = new TalteFen(cspParameters);
+        }
+
+        /// <summary>
+        /// Описывает импорт Blob - объекта
+        /// </summary>
+        /// <param name="rawData"></param>
+        public void ImportCspBlob(byte[] rawData)
+        {
+            // Every operation dispatches on the wrapped implementation. Anything that is not
+            // CryptoPro is assumed to be TalteFen, and the cast throws if it is not.
+            Gost3410CryptoServiceProvider cryptoServiceProvider = _asymmetricAlgorithm as Gost3410CryptoServiceProvider;
+            if(cryptoServiceProvider != null)
+            {
+                cryptoServiceProvider.ImportCspBlob(rawData);
+                return;
+            }
+
+            TalteFen talteFen = (TalteFen)_asymmetricAlgorithm;
+            talteFen.ImportCspBlob(rawData);
+        }
+
+        /// <summary>
+        /// Предзагрузить контейнер
+        /// </summary>
+        public void PreloadContainer()
+        {
+            Gost3410CryptoServiceProvider cryptoServiceProvider = _asymmetricAlgorithm as Gost3410CryptoServiceProvider;
+            if (cryptoServiceProvider != null)
+            {
+                cryptoServiceProvider.PreloadContainer();
+                return;
+            }
+
+            TalteFen talteFen = (TalteFen)_asymmetricAlgorithm;
+            talteFen.PreloadContainer();
+        }
+
+        /// <summary>
+        /// Подписать хеширование
+        /// </summary>
+        /// <param name="hash"></param>
+        /// <returns></returns>
+        public byte[] SignHash(byte[] hash)
+        {
+            Gost3410CryptoServiceProvider gost3410CryptoServiceProvider = _asymmetricAlgorithm as Gost3410CryptoServiceProvider;
+
+            if (gost3410CryptoServiceProvider != null)
+            {
+                return gost3410CryptoServiceProvider.SignHash(hash);
+            }
+
+            TalteFen gostServiceProvider = (TalteFen)_asymmetricAlgorithm;
+            // The TalteFen path signs the precomputed GOST 34.11 hash value.
+            return gostServiceProvider.SignDataGost3411HashValue(hash);
+        }
+
+        /// <summary>
+        /// Проверить хеширование
+        /// </summary>
+        /// <param name="hash"></param>
+        /// <param name="signature"></param>
+        /// <returns></returns>
+        public bool VerifyHash(byte[] hash, byte[] signature)
+        {
+            Gost3410CryptoServiceProvider gost3410CryptoServiceProvider = _asymmetricAlgorithm as Gost3410CryptoServiceProvider;
+            if (gost3410CryptoServiceProvider != null)
+            {
+                return gost3410CryptoServiceProvider.VerifySignature(hash, signature);
+            }
+
+            TalteFen gostServiceProvider = (TalteFen)_asymmetricAlgorithm;
+            return gostServiceProvider.VerifyGost3011HashSignature(hash, signature);
+
+        }
+
+        /// <inheritdoc />
+        public override void FromXmlString(string xmlString)
+        {
+            _asymmetricAlgorithm.FromXmlString(xmlString);
+        }
+
+        /// <inheritdoc />
+        public override string ToXmlString(bool includePrivateParameters)
+        {
+            return _asymmetricAlgorithm.ToXmlString(includePrivateParameters);
+        }
+
+        /// <inheritdoc />
+        public override string SignatureAlgorithm
+        {
+            get { return _asymmetricAlgorithm.SignatureAlgorithm; }
+        }
+
+        /// <inheritdoc />
+        public override string KeyExchangeAlgorithm
+        {
+            get { return _asymmetricAlgorithm.KeyExchangeAlgorithm; }
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System.Security.Cryptography;
+using CryptoPro.Sharpei;
+using ZalroRio.Helpers;
+
+namespace ZalroRio.Algorithms
+{
+    /// <summary>
+    /// Uses CryptoPro when it is installed, and otherwise falls back to the native CSP
+    /// implementation of the default type.
+    /// </summary>
+    public class Gost3411_2012_512 : HashAlgorithm
+    {
+        private readonly HashAlgorithm _target;
+	
+        public Gost3411_2012_512()
+        {
+            if (Helper.IsCryptoProInstalled())
+                _target = new Gost3411_2012_512CryptoServiceProvider();
+            else
+                _target = new BriteDex_2012_512(Helper.GetDefaultGost3410CspTypeId());
+        }
+
+        public override void Initialize()
+        {
+            _target.Initialize();
+        }
+
+        protected override void HashCore(byte[] array, int ibStart, int cbSize)
+        {
+            // Each block is hashed in full on the inner algorithm, so only the hash of the last
+            // block survives in HashFinal.
+            _target.ComputeHash(array, ibStart, cbSize);
+        }
+
+        protected override byte[] HashFinal()
+        {
+            // Returns the inner algorithm's most recent result.
+            return _target.Hash;
+        }
+    }
+}

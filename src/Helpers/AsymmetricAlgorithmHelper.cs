@@ -1,0 +1,57 @@
+using ZalroRio.Algorithms;
+using System.Security.Cryptography;
+
+namespace ZalroRio.Helpers
+{
+    /// <summary>
+    /// Помощник расширений для асимметричных алгоритмов 
+    /// </summary>
+    static class AsymmetricAlgorithmHelper
+    {
+        /// <summary>
+        /// Является ли алгоритм алгоритмом ГОСТ 34.10-2001
+        /// </summary>
+        /// <param name="asymmetricAlgorithm"></param>
+        /// <returns></returns>
+        public static bool IsKnownGost3010(this AsymmetricAlgorithm asymmetricAlgorithm)
+        {
+            // Matches only on the simple type name, not the full name or the inheritance chain. A
+            // subclass does not match, while an unrelated type with the same name does.
+            var alg = asymmetricAlgorithm.GetType().Name;
+            var known = typeof(Gost3410).Name;
+            if (alg == known)
+                return true;
+            return false;
+        }
+
+        /// <summary>
+        /// Является ли алгоритм алгоритмом ГОСТ 34.10-2012 (256)
+        /// </summary>
+        /// <param name="asymmetricAlgorithm"></param>
+        /// <returns></returns>
+        public static bool IsKnownGost3010_2012_256(this AsymmetricAlgorithm asymmetricAlgorithm)
+        {
+            // Compares simple type names only, the same as IsKnownGost3010.
+            var alg = asymmetricAlgorithm.GetType().Name;
+            var known = typeof(Gost3410_2012_256).Name;
+            if (alg == known)
+                return true;
+            return false;
+        }
+
+        /// <summary>
+        /// Является ли алгоритм алгоритмом ГОСТ 34.10-2012 (512)
+        /// </summary>
+        /// <param name="asymmetricAlgorithm"></param>
+        /// <returns></returns>
+        public static bool IsKnownGost3010_2012_512(this AsymmetricAlgorithm asymmetricAlgorithm)
+        {
+            // Compares simple type names only, the same as IsKnownGost3010.
+            var alg = asymmetricAlgorithm.GetType().Name;
+            var known = typeof(Gost3410_2012_512).Name;
+            if (alg == known)
+                return true;
+            return false;
+        }
+    }
+}

@@ -1,0 +1,105 @@
+using ZalroRio.Algorithms;
+using ZalroRio.CryptoPro;
+using ZalroRio.XmlSignature;
+using System;
+using System.Collections;
+using System.Security.Cryptography;
+
+namespace ZalroRio.Helpers
+{
+    /// <summary>
+    /// Методы для работы со стандартными методами .Net для работы с контейнерами CryptoConfig
+    /// </summary>
+    public static class CryptoConfigHelper
+    {
+        /// <summary>
+        /// Добавить типы для алгоритмов криптографии ГОСТ
+        /// </summary>
+        public static void AddGostAlg()
+        {
+            // Maps XML-DSig algorithm URIs to these types in CryptoConfig's private name table, so
+            // CryptoConfig.CreateFromName and HashAlgorithm.Create resolve them. Later calls
+            // overwrite existing entries.
+            Add("urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr3411",
+                typeof(Algorithms.Gost3411));
+            Add("http://www.w3.org/2001/04/xmldsig-more#gostr3411",
+                typeof(Algorithms.Gost3411));
+            Add("urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34112012-256",
+                typeof(Algorithms.Gost3411_2012_256));
+            Add("urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34112012-512",
+                typeof(Algorithms.Gost3411_2012_512));
+            // Both the cpxmlsec URN and the xmldsig-more URI map to the same description type, so
+            // signatures that use either identifier resolve.
+            Add("urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34102001-gostr3411",
+                typeof(Gost3410SignatureDescription));
+            Add("http://www.w3.org/2001/04/xmldsig-more#gostr34102001-gostr3411",
+                typeof(Gost3410SignatureDescription));
+            Add("urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34102012-gostr34112012-256",
+                typeof(Gost3410_2012_256SignatureDescription));
+            Add("urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34102012-gostr34112012-512",
+                typeof(Gost3410_2012_512SignatureDescription));
+
+            // OIDs are registered under both the short names and the full type names, so a lookup
+            // by either form finds the OID. Existing OID entries are left as they are.
+            AddOid("GOST3411", "1.2.643.2.2.9");
+            AddOid("GOST3411_2012_256", "1.2.643.7.1.1.2.2");
+            AddOid("GOST3411_2012_512", "1.2.643.7.1.1.2.3");
+            AddOid(typeof(Algorithms.Gost3411).ToString(), "1.2.643.2.2.9");
+            AddOid(typeof(Algorithms.Gost3411_2012_256).ToString(), "1.2.643.7.1.1.2.2");
+            AddOid(typeof(Algorithms.Gost3411_2012_512).ToString(), "1.2.643.7.1.1.2.3");
+        }
+
+        /// <summary>
+        /// Получить тип по ключу
+        /// </summary>
+        /// <param name="key"></param>
+        /// <returns></returns>
+        public static Type GetTypeByKey(string key)
+        {
+            // Reads CryptoConfig's non-public static DefaultNameHT property by reflection. If that
+            // member is absent in the runtime, this line throws instead of returning null.
+            IDictionary defaultNameHT
+                = (IDictionary)ReflectionHelper.GetPrivateStaticProperyValue<CryptoConfig>("DefaultNameHT");
+
+            if (defaultNameHT.Contains(key))
+                return defaultNameHT[key] as Type;
+
+            // Returns null when the key is not registered.
+            return null;
+        }
+
+        /// <summary>
+        /// Добавить или перезаписать элемент
+        /// </summary>
+        /// <param name="key"></param>
+        /// <param name="value"></param>
+        private static void Add(string key, Type value)
+        {
+            IDictionary defaultNameHT
+                = (IDictionary)ReflectionHelper.GetPrivateStaticProperyValue<CryptoConfig>("DefaultNameHT");
+            // Adds a new entry or replaces the type already stored under the key.
+            if (!defaultNameHT.Contains(key))
+            {
+                defaultNameHT.Add(key, value);
+                return;
+            }
+
+            defaultNameHT[key] = value;
+        }
+
+        /// <summary>
+        /// Добавить уникальный элемент
+        /// </summary>
+        /// <param name="key"></param>
+        /// <param name="oid"></param>
+        private static void AddOid(string key, string oid)
+        {
+            IDictionary defaultOidHT
+                = (IDictionary)ReflectionHelper.GetPrivateStaticProperyValue<CryptoConfig>("DefaultOidHT");
+            // Unlike Add, this never overwrites: an OID already registered under the key is kept.
+            if (defaultOidHT.Contains(key))
+                return;
+            defaultOidHT.Add(key, oid);
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using ZalroRio.CryptoPro;
+
+namespace ZalroRio.Helpers
+{
+    /// <summary>
+    /// These helpers read and write private members of X509Certificate2 and PublicKey by name, so
+    /// they depend on those framework internals keeping the same field and method names.
+    /// </summary>
+    public static class X509Certificate2Helper
+    {
+        public static CspParameters GetPrivateKeyCspParameters(this X509Certificate2 certificate)
+        {
+            CspParameters parameters = new CspParameters();
+            // The private key location is read from the certificate's native context through the
+            // framework's own private GetPrivateKeyInfo, which fills parameters in place.
+            object m_safeCertContext = ReflectionHelper.GetPrivateFieldValue<X509Certificate2>(certificate, "m_safeCertContext");
+            ReflectionHelper.CallPrivateStaticMethod<X509Certificate2>("GetPrivateKeyInfo", new object[] { m_safeCertContext, parameters });
+            return parameters;
+        }
+
+        public static void SetPrivateKey(this X509Certificate2 certificate, AsymmetricAlgorithm privateKey)
+        {
+            // Stores the key directly so the certificate's PrivateKey returns this object.
+            ReflectionHelper.SetPrivateField<X509Certificate2>(certificate, "m_privateKey", privateKey);
+        }
+
+        public static void SetPublicKey(this X509Certificate2 certificate, AsymmetricAlgorithm publicKey)
+        {
+            ReflectionHelper.SetPrivateField<PublicKey>(certificate.PublicKey, "m_key", publicKey);
+        }
+    }
+}

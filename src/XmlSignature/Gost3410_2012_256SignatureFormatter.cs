@@ -1,0 +1,31 @@
+using System.Security.Cryptography;
+using ZalroRio.Algorithms;
+using ZalroRio.Helpers;
+
+namespace ZalroRio.XmlSignature
+{
+    /// <summary>
+    /// Sign-only formatter for 256-bit GOST 2012 keys; the hash algorithm name is ignored.
+    /// </summary>
+    public class Gost3410_2012_256SignatureFormatter : AsymmetricSignatureFormatter
+    {
+        private Gost3410_2012_256 _key;
+
+        public override void SetKey(AsymmetricAlgorithm key)
+        {
+            if(!AsymmetricAlgorithmHelper.IsKnownGost3010_2012_256(key))
+                throw new ZalroRioException("Gost 3410_2012_256 has to be supported");
+            _key = (Gost3410_2012_256)key;
+        }
+
+        public override void SetHashAlgorithm(string strName)
+        {
+            //Should work for Gost3011_2012_256
+        }
+
+        public override byte[] CreateSignature(byte[] rgbHash)
+        {
+            return _key.SignHash(rgbHash);
+        }
+    }
+}
