@@ -69,7 +69,7 @@ namespace ZalroRio.Algorithms
         private void InitializeHashAlg()
         {
             if (_hashAlg == null)
-                _hashAlg = Csp.CreateHash(CryptoProvider.CALG_GR3411);
+                _hashAlg = Csp.CreateHash(CryptoProviderAlg.HashGost3011_94);
         }
     }
 }

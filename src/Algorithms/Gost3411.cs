@@ -14,7 +14,7 @@ namespace ZalroRio.Algorithms
         {
             if (Helper.IsCryptoProInstalled())
             {
-                _target = new CryptoPro.Sharpei.Gost3411CryptoServiceProvider();
+                _target = new global::CryptoPro.Sharpei.Gost3411CryptoServiceProvider();
             }
             else
             {

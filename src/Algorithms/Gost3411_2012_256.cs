@@ -17,7 +17,7 @@ namespace ZalroRio.Algorithms
         {
             if (Helper.IsCryptoProInstalled())
             {
-                _target = new CryptoPro.Sharpei.Gost3411_2012_256CryptoServiceProvider();
+                _target = new global::CryptoPro.Sharpei.Gost3411_2012_256CryptoServiceProvider();
             }
             else
             {

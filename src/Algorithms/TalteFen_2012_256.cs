@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using ZalroRio.AsymmetricKey;
 using ZalroRio.Helpers;
 using ZalroRio.WinAPI;
 using ZalroRio.WinAPI.Handles;

@@ -28,7 +28,7 @@ namespace ZalroRio.Helpers
 
         public static void SetPublicKey(this X509Certificate2 certificate, AsymmetricAlgorithm publicKey)
         {
-            ReflectionHelper.SetPrivateField<PublicKey>(certificate.PublicKey, "m_key", publicKey);
+            ReflectionHelper.SetPrivateField<System.Security.Cryptography.X509Certificates.PublicKey>(certificate.PublicKey, "m_key", publicKey);
         }
     }
 }

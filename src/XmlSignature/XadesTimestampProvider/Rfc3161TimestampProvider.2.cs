@@ -8,6 +8,7 @@ using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Tsp;
+using AttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
 using ZalroRio.CryptoPro;
 
 namespace ZalroRio.XmlSignature.XadesTimestampProvider

@@ -1,0 +1,109 @@
+using System.Security.Cryptography;
+
+using CryptoPro.Sharpei;
+using ZalroRio.Helpers;
+
+namespace ZalroRio.Algorithms
+{
+  /// <summary>
+  /// Uses the vendor provider when it is installed, otherwise the built-in implementation; every
+  /// member dispatches on which one was built.
+  /// </summary>
+  public class Gost3410_2012_256 : AsymmetricAlgorithm
+  {
+    private readonly AsymmetricAlgorithm _asymmetricAlgorithm;
+
+    public Gost3410_2012_256()
+    {
+      if (Helper.IsCryptoProInstalled())
+      {
+        _asymmetricAlgorithm = new Gost3410_2012_256CryptoServiceProvider();
+      }
+      else
+      {
+        _asymmetricAlgorithm = new TalteFen_2012_256(Helper.GetDefaultGost3410CspTypeId());
+      }
+    }
+
+    public Gost3410_2012_256(CspParameters cspParameters)
+    {
+      // Only provider type 75 goes to the vendor class; every other type goes to the built-in one.
+      if (cspParameters.ProviderType == 75)
+      {
+        _asymmetricAlgorithm = new Gost3410_2012_256CryptoServiceProvider(cspParameters);
+      }
+      else
+      {
+        _asymmetricAlgorithm = new TalteFen_2012_256(cspParameters);
+      }
+    }
+
+    public void ImportCspBlob(byte[] rawData)
+    {
+      var cryptoapi = _asymmetricAlgorithm as Gost3410_2012_256CryptoServiceProvider;
+      if (cryptoapi != null)
+      {
+        cryptoapi.ImportCspBlob(rawData);
+        return;
+      }
+      // This cast cannot fail, because the constructors only ever create one of the two types.
+      var systematic = (TalteFen_2012_256)_asymmetricAlgorithm;
+      systematic.ImportCspBlob(rawData);
+    }
+
+    public void PreloadContainer()
+    {
+      var cryptoapi = _asymmetricAlgorithm as Gost3410_2012_256CryptoServiceProvider;
+      if (cryptoapi != null)
+      {
+        cryptoapi.PreloadContainer();
+        return;
+      }
+      var systematic = (TalteFen_2012_256)_asymmetricAlgorithm;
+      systematic.PreloadContainer();
+    }
+
+    public byte[] SignHash(byte[] hash)
+    {
+      var cryptoapi = _asymmetricAlgorithm as Gost3410_2012_256CryptoServiceProvider;
+      if (cryptoapi != null)
+      {
+        return cryptoapi.SignHash(hash);
+      }
+      var systematic = (TalteFen_2012_256)_asymmetricAlgorithm;
+      return systematic.SignDataGost3411_2012_256HashValue(hash);
+    }
+
+
+    public bool VerifyHash(byte[] hash, byte[] signature)
+    {
+      var cryptoapi = _asymmetricAlgorithm as Gost3410_2012_256CryptoServiceProvider;
+      if (cryptoapi != null)
+      {
+        return cryptoapi.VerifySignature(hash, signature);
+      }
+      var systematic = (TalteFen_2012_256)_asymmetricAlgorithm;
+      return systematic.VerifyGost3011_2012_256HashSignature(hash, signature);
+    }
+
+    public override void FromXmlString(string xmlString)
+    {
+      _asymmetricAlgorithm.FromXmlString(xmlString);
+    }
+
+    public override string ToXmlString(bool includePrivateParameters)
+    {
+      return _asymmetricAlgorithm.ToXmlString(includePrivateParameters);
+    }
+
+    public override string SignatureAlgorithm
+    {
+      get { return _asymmetricAlgorithm.SignatureAlgorithm; }
+    }
+
+    public override string KeyExchangeAlgorithm
+    {
+      get { return _asymmetricAlgorithm.KeyExchangeAlgorithm; }
+    }
+  }
+}
