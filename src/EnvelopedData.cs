@@ -24,7 +24,10 @@ namespace ZalroRio
         public string Encrypt()
         {
             var contentInfo = new ContentInfo(Convert.FromBase64String(Content));
-            var enEnvelopedCms = new EnvelopedCms(contentInfo);
+            // The symmetric algorithm is the one set in Algorithm, or the framework's default.
+            var enEnvelopedCms = Algorithm == null
+                ? new EnvelopedCms(contentInfo)
+                : new EnvelopedCms(contentInfo, new AlgorithmIdentifier(new System.Security.Cryptography.Oid(Algorithm.Oid), Algorithm.KeyLength));
 
             var collection = new CmsRecipientCollection(SubjectIdentifierType.IssuerAndSerialNumber, Recipients.NativeCertificates);
             enEnvelopedCms.Encrypt(collection);

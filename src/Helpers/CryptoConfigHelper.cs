@@ -56,16 +56,17 @@ namespace ZalroRio.Helpers
         /// <returns></returns>
         public static Type GetTypeByKey(string key)
         {
-            // Reads CryptoConfig's non-public static DefaultNameHT property by reflection. If that
-            // member is absent in the runtime, this line throws instead of returning null.
-            IDictionary defaultNameHT
-                = (IDictionary)ReflectionHelper.GetPrivateStaticProperyValue<CryptoConfig>("DefaultNameHT");
+            // Reads CryptoConfig's non-public static DefaultNameHT property by reflection, or Mono's
+            // table of added algorithms.
+            IDictionary defaultNameHT = GetTable("DefaultNameHT", "algorithms");
 
             if (defaultNameHT.Contains(key))
                 return defaultNameHT[key] as Type;
 
+            // Mono keeps its built-in entries by type name elsewhere until one is first created.
+            object algorithm = IsMono ? CryptoConfig.CreateFromName(key) : null;
             // Returns null when the key is not registered.
-            return null;
+            return algorithm == null ? null : algorithm.GetType();
         }
 
         /// <summary>
@@ -75,8 +76,7 @@ namespace ZalroRio.Helpers
         /// <param name="value"></param>
         private static void Add(string key, Type value)
         {
-            IDictionary defaultNameHT
-                = (IDictionary)ReflectionHelper.GetPrivateStaticProperyValue<CryptoConfig>("DefaultNameHT");
+            IDictionary defaultNameHT = GetTable("DefaultNameHT", "algorithms");
             // Adds a new entry or replaces the type already stored under the key.
             if (!defaultNameHT.Contains(key))
             {
@@ -94,12 +94,29 @@ namespace ZalroRio.Helpers
         /// <param name="oid"></param>
         private static void AddOid(string key, string oid)
         {
-            IDictionary defaultOidHT
-                = (IDictionary)ReflectionHelper.GetPrivateStaticProperyValue<CryptoConfig>("DefaultOidHT");
+            IDictionary defaultOidHT = GetTable("DefaultOidHT", "oids");
             // Unlike Add, this never overwrites: an OID already registered under the key is kept.
             if (defaultOidHT.Contains(key))
                 return;
             defaultOidHT.Add(key, oid);
+        }
+
+        private static bool IsMono
+        {
+            get { return Type.GetType("Mono.Runtime") != null; }
+        }
+
+        /// <summary>
+        /// .NET Framework's table behind the property, or on Mono the private static field that
+        /// CryptoConfig fills on its first lookup.
+        /// </summary>
+        private static IDictionary GetTable(string frameworkProperty, string monoField)
+        {
+            if (!IsMono)
+                return (IDictionary)ReflectionHelper.GetPrivateStaticProperyValue<CryptoConfig>(frameworkProperty);
+
+            CryptoConfig.MapNameToOID("SHA1");
+            return (IDictionary)ReflectionHelper.GetPrivateStaticFieldValue<CryptoConfig>(monoField);
         }
     }
 }
