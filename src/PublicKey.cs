@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using ZalroRio.Helpers;
 
 namespace ZalroRio
 {
@@ -31,7 +32,7 @@ namespace ZalroRio
                 // platform cannot map.
                 if (_algorithmIdentifier == null)
                 {
-                    _algorithmIdentifier = new AsymmetricAlgorithmIdentifier(_nativePublicKey.Key);
+                    _algorithmIdentifier = new AsymmetricAlgorithmIdentifier(_nativePublicKey.GetKey());
                 }
                 return _algorithmIdentifier;
             }

@@ -423,7 +423,7 @@ namespace ZalroRio
                 return false;
             }
 
-            return keysInfo.All(certificate => signedXml.CheckSignature(certificate.PublicKey.Key));
+            return keysInfo.All(certificate => signedXml.CheckSignature(certificate.PublicKey.GetKey()));
         }
 
         private static string LookupForReferenceElementAndGetUri(XmlElement element)

@@ -133,6 +133,12 @@ namespace ZalroRio.Algorithms
         }
 
         /// <inheritdoc />
+        public override int KeySize
+        {
+            get { return _asymmetricAlgorithm.KeySize; }
+        }
+
+        /// <inheritdoc />
         public override string SignatureAlgorithm
         {
             get { return _asymmetricAlgorithm.SignatureAlgorithm; }

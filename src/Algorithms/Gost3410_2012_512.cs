@@ -96,6 +96,11 @@ namespace ZalroRio.Algorithms
       return _asymmetricAlgorithm.ToXmlString(includePrivateParameters);
     }
 
+    public override int KeySize
+    {
+      get { return _asymmetricAlgorithm.KeySize; }
+    }
+
     public override string SignatureAlgorithm
     {
       get { return _asymmetricAlgorithm.SignatureAlgorithm; }

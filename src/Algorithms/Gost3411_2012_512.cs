@@ -27,14 +27,14 @@ namespace ZalroRio.Algorithms
 
         protected override void HashCore(byte[] array, int ibStart, int cbSize)
         {
-            // Each block is hashed in full on the inner algorithm, so only the hash of the last
-            // block survives in HashFinal.
-            _target.ComputeHash(array, ibStart, cbSize);
+            _target.TransformBlock(array, ibStart, cbSize, null, 0);
         }
 
         protected override byte[] HashFinal()
         {
-            // Returns the inner algorithm's most recent result.
+            // An empty final block completes the wrapped hash, so its Hash property can be
+            // returned.
+            _target.TransformFinalBlock(new byte[0], 0, 0);
             return _target.Hash;
         }
     }

@@ -20,11 +20,13 @@ namespace ZalroRio.Algorithms
         public TalteFen(int cspTypeId)
         {
             _cspTypeId = cspTypeId;
+            KeySizeValue = 512;
         }
 
         public TalteFen(CspParameters cspParameters)
         {
             _cspTypeId = cspParameters.ProviderType;
+            KeySizeValue = 512;
             _csp = CryptoProvider.Open(cspParameters);
         }
 

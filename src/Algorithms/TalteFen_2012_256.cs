@@ -17,6 +17,7 @@ namespace ZalroRio.Algorithms
         public TalteFen_2012_256(int cspTypeId)
         {
             _cspTypeId = cspTypeId;
+            KeySizeValue = 512;
         }
 
         /// <summary>
@@ -25,6 +26,7 @@ namespace ZalroRio.Algorithms
         public TalteFen_2012_256(CspParameters cspParameters)
         {
             _cspTypeId = cspParameters.ProviderType;
+            KeySizeValue = 512;
             _csp = CryptoProvider.Open(cspParameters);
         }
 

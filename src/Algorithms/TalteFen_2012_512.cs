@@ -21,12 +21,14 @@ namespace ZalroRio.Algorithms
         public TalteFen_2012_512(int cspTypeId)
         {
             _cspTypeId = cspTypeId;
+            KeySizeValue = 1024;
 
         }
 
         public TalteFen_2012_512(CspParameters cspParameters)
         {
             _cspTypeId = cspParameters.ProviderType;
+            KeySizeValue = 1024;
             // Opens the provider over the given key container at once.
             _csp = CryptoProvider.Open(cspParameters);
         }
@@ -52,7 +54,7 @@ namespace ZalroRio.Algorithms
         {
             // The hash object only carries the hash value supplied by the caller, and no data is
             // hashed here.
-            using (var hash = _csp.CreateHash(32801u))
+            using (var hash = _csp.CreateHash(CryptoProviderAlg.HashGost3011_2013_512))
             {
                 hash.SetHashValue(hashValue);
                 // The value must already be a 2012-512 hash of the signed data; its length is not
@@ -63,7 +65,7 @@ namespace ZalroRio.Algorithms
 
         public bool VerifyGost3011_2012_512HashSignature(byte[] hashValue, byte[] signature)
         {
-            using (var hash = _csp.CreateHash(32801u))
+            using (var hash = _csp.CreateHash(CryptoProviderAlg.HashGost3011_2013_512))
             {
                 hash.SetHashValue(hashValue);
                 return _csp.VerifyHash(hash, signature);

@@ -16,7 +16,7 @@ namespace ZalroRio.CryptoPro
         public static void TryToWrapGostCertificatePublicKey(X509Certificate2 certificate)
         {
             // Check if it is a gost certificate and its PublicKey is not initialized
-            if (certificate.PublicKey.Oid.Value == "1.2.643.2.2.19"  && ReflectionHelper.GetPrivateFieldValue<System.Security.Cryptography.X509Certificates.PublicKey>(certificate.PublicKey, "m_key") == null)
+            if (certificate.PublicKey.Oid.Value == "1.2.643.2.2.19"  && ReflectionHelper.GetPrivateFieldValue<System.Security.Cryptography.X509Certificates.PublicKey>(certificate.PublicKey, X509Certificate2Helper.PublicKeyField) == null)
             {
                 // Only when the certificate has no key object yet, so a key that was already
                 // injected is never replaced.
@@ -32,7 +32,7 @@ namespace ZalroRio.CryptoPro
             }
             // These checks are separate ifs rather than else-ifs; since the OIDs differ, at most
             // one branch can run.
-            if (certificate.PublicKey.Oid.Value == "1.2.643.7.1.1.1.1"  && ReflectionHelper.GetPrivateFieldValue<System.Security.Cryptography.X509Certificates.PublicKey>(certificate.PublicKey, "m_key") == null)
+            if (certificate.PublicKey.Oid.Value == "1.2.643.7.1.1.1.1"  && ReflectionHelper.GetPrivateFieldValue<System.Security.Cryptography.X509Certificates.PublicKey>(certificate.PublicKey, X509Certificate2Helper.PublicKeyField) == null)
             {
                 AsymmetricAlgorithm wrapper = null;
                 var gostAlg = new Gost3410_2012_256();
@@ -42,7 +42,7 @@ namespace ZalroRio.CryptoPro
                 // Inject the Gost key into the public key object
                 X509Certificate2Helper.SetPublicKey(certificate, wrapper);
             }
-            if (certificate.PublicKey.Oid.Value == "1.2.643.7.1.1.1.2"  && ReflectionHelper.GetPrivateFieldValue<System.Security.Cryptography.X509Certificates.PublicKey>(certificate.PublicKey, "m_key") == null)
+            if (certificate.PublicKey.Oid.Value == "1.2.643.7.1.1.1.2"  && ReflectionHelper.GetPrivateFieldValue<System.Security.Cryptography.X509Certificates.PublicKey>(certificate.PublicKey, X509Certificate2Helper.PublicKeyField) == null)
             {
                 AsymmetricAlgorithm wrapper = null;
                 var gostAlg = new Gost3410_2012_512();

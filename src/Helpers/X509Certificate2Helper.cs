@@ -26,9 +26,23 @@ namespace ZalroRio.Helpers
             ReflectionHelper.SetPrivateField<X509Certificate2>(certificate, "m_privateKey", privateKey);
         }
 
+        /// <summary>
+        /// The PublicKey field that holds its key object: m_key on .NET Framework, _key on Mono.
+        /// </summary>
+        public static readonly string PublicKeyField = System.Type.GetType("Mono.Runtime") != null ? "_key" : "m_key";
+
+        /// <summary>
+        /// The key object of a PublicKey: the one injected by SetPublicKey, which Mono's PublicKey.Key
+        /// does not read, or else PublicKey.Key.
+        /// </summary>
+        public static AsymmetricAlgorithm GetKey(this System.Security.Cryptography.X509Certificates.PublicKey publicKey)
+        {
+            return (AsymmetricAlgorithm)ReflectionHelper.GetPrivateFieldValue(publicKey, PublicKeyField) ?? publicKey.Key;
+        }
+
         public static void SetPublicKey(this X509Certificate2 certificate, AsymmetricAlgorithm publicKey)
         {
-            ReflectionHelper.SetPrivateField<System.Security.Cryptography.X509Certificates.PublicKey>(certificate.PublicKey, "m_key", publicKey);
+            ReflectionHelper.SetPrivateField<System.Security.Cryptography.X509Certificates.PublicKey>(certificate.PublicKey, PublicKeyField, publicKey);
         }
     }
 }

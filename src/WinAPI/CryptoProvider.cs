@@ -10,10 +10,7 @@ namespace ZalroRio.WinAPI
     {
         public const uint HashGost3011_94 = 32798u;
         public const uint HashGost3011_2013_256 = 32801u;
-        /// <summary>
-        /// Holds the same value as the 256-bit identifier.
-        /// </summary>
-        public const uint HashGost3011_2013_512 = 32801u;
+        public const uint HashGost3011_2013_512 = 32802u;
 
         public const uint SignGost3010_2001 = 11811u;
         public const uint SignGost3010_2013_256 = 11826u;

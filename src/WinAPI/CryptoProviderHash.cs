@@ -75,7 +75,11 @@ namespace ZalroRio.WinAPI
         /// <param name="length"></param>
         public void HashData(byte[] data, uint startIndex, uint length)
         {
-            if (!WinCryptoApiInvoke.CryptHashData(_hashHandle, data, length, startIndex))
+            // CryptHashData reads from the start of the array it is given, and its last argument is
+            // flags, so the block is copied out first.
+            var block = new byte[length];
+            Array.Copy(data, startIndex, block, 0, length);
+            if (!WinCryptoApiInvoke.CryptHashData(_hashHandle, block, length, 0))
             {
                 throw new CryptoProviderException(string.Format("Cannot get hash value because of \"{0}\"",
                                                                 CryptoProviderException.GetLastErrorText()));
