@@ -64,7 +64,7 @@ namespace ZalroRio.Helpers
                 return defaultNameHT[key] as Type;
 
             // Mono keeps its built-in entries by type name elsewhere until one is first created.
-            object algorithm = IsMono ? CryptoConfig.CreateFromName(key) : null;
+            object algorithm = Helper.IsMono ? CryptoConfig.CreateFromName(key) : null;
             // Returns null when the key is not registered.
             return algorithm == null ? null : algorithm.GetType();
         }
@@ -101,18 +101,13 @@ namespace ZalroRio.Helpers
             defaultOidHT.Add(key, oid);
         }
 
-        private static bool IsMono
-        {
-            get { return Type.GetType("Mono.Runtime") != null; }
-        }
-
         /// <summary>
         /// .NET Framework's table behind the property, or on Mono the private static field that
         /// CryptoConfig fills on its first lookup.
         /// </summary>
         private static IDictionary GetTable(string frameworkProperty, string monoField)
         {
-            if (!IsMono)
+            if (!Helper.IsMono)
                 return (IDictionary)ReflectionHelper.GetPrivateStaticProperyValue<CryptoConfig>(frameworkProperty);
 
             CryptoConfig.MapNameToOID("SHA1");

@@ -15,6 +15,11 @@ namespace ZalroRio.Helpers
     public static class Helper
     {
         /// <summary>
+        /// Whether the code runs on Mono, whose framework internals have other names.
+        /// </summary>
+        internal static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+
+        /// <summary>
         /// An omitted COM optional argument arrives as Missing or null and gives the default.
         /// </summary>
         public static T GetOptional<T>(object param, Func<object, T> convert, T defaultValue)

@@ -29,7 +29,7 @@ namespace ZalroRio.Helpers
         /// <summary>
         /// The PublicKey field that holds its key object: m_key on .NET Framework, _key on Mono.
         /// </summary>
-        public static readonly string PublicKeyField = System.Type.GetType("Mono.Runtime") != null ? "_key" : "m_key";
+        public static readonly string PublicKeyField = Helper.IsMono ? "_key" : "m_key";
 
         /// <summary>
         /// The key object of a PublicKey: the one injected by SetPublicKey, which Mono's PublicKey.Key
