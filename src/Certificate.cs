@@ -129,7 +129,8 @@ namespace ZalroRio
         /// <inheritdoc />
         public string Algorithm
         {
-            get { return ExtractDotNetCertificate(false).SignatureAlgorithm.Value; }
+            // Mono's SignatureAlgorithm rejects OIDs missing from its own table, GOST among them.
+            get { return Helper.IsMono ? new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(ExtractDotNetCertificate(false).RawData).SigAlgOid : ExtractDotNetCertificate(false).SignatureAlgorithm.Value; }
         }
 
         /// <inheritdoc />
@@ -196,8 +197,8 @@ namespace ZalroRio
             byte[] rawdata = Convert.FromBase64String(fileDataString);
 
             // An empty instance gets a new X509Certificate2. Otherwise the existing object is
-            // re-imported in place.
-            if (_isEmpty)
+            // re-imported in place, except on Mono, where an X509Certificate2 is immutable.
+            if (_isEmpty || Helper.IsMono)
                 _certificateStorage = new X509Certificate2(rawdata);
             else
                 _certificateStorage.Import(rawdata);

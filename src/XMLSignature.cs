@@ -160,7 +160,7 @@ namespace ZalroRio
             signatureBuilder.SigningKey = Helper.ExtractDotNetPrivateKeyAlg(privateKey);
 
             var digestMethod = "http://www.w3.org/2000/09/xmldsig#sha1";
-            var signatureMethod = "http://www.w3.org/2000/09/xmldsig#rsa-sha1";
+            var signatureMethod = signatureBuilder.SigningKey is DSA ? "http://www.w3.org/2000/09/xmldsig#dsa-sha1" : "http://www.w3.org/2000/09/xmldsig#rsa-sha1";
             var transforms = new Transform[] { new XmlDsigEnvelopedSignatureTransform(), new XmlDsigExcC14NTransform() };
             if (AsymmetricAlgorithmHelper.IsKnownGost3010(signatureBuilder.SigningKey))
             {
@@ -410,8 +410,7 @@ namespace ZalroRio
                     if (keyElement != null)
                     {
                         var certificateBytes = Convert.FromBase64String(keyElement.InnerText);
-                        var certificate = new X509Certificate2();
-                        certificate.Import(certificateBytes);
+                        var certificate = new X509Certificate2(certificateBytes);
                         CertificateWrapper.TryToWrapGostCertificatePublicKey(certificate);
                         keysInfo.Add(certificate);
                     }

@@ -51,6 +51,20 @@ namespace ZalroRio.Tests
         }
 
         [Fact]
+        public void ImportIntoACertificateThatHoldsOneReplacesItAndItsCaches()
+        {
+            var certificate = TestData.Import("user.pem");
+            Assert.Equal(4, certificate.Extensions.Count);
+
+            certificate.Import(TestData.Read("other.pem"));
+
+            Assert.Equal("O=ZalroRio, CN=ZalroRio Other", certificate.SubjectName);
+            Assert.Equal("4D5E", certificate.SerialNumber);
+            Assert.Equal("48C09CEF29DE51BF235D39EE67D9D67B269D4F8E", certificate.Thumbprint);
+            Assert.Equal(0, certificate.Extensions.Count);
+        }
+
+        [Fact]
         public void ImportOfPfxGivesThePrivateKey()
         {
             var certificate = TestData.Import("user.pfx.b64");

@@ -55,6 +55,7 @@ namespace ZalroRio.Tests
 
             Assert.StartsWith("O=ZalroRio, CN=ZalroRio GOST ", certificate.SubjectName);
             Assert.Equal("O=ZalroRio, CN=ZalroRio GOST CA", certificate.IssuerName);
+            Assert.Equal("1.2.643.7.1.1.3.2", certificate.Algorithm);
             Assert.Equal(keyOid, certificate.PublicKey.KeyValueOid);
             Assert.Equal(keySize, certificate.PublicKey.AlgorithmIdentifier.KeySize);
             Assert.False(certificate.HasPrivateKey);

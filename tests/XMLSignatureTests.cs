@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Xml;
 using Xunit;
@@ -8,6 +9,9 @@ namespace ZalroRio.Tests
 {
     public class XMLSignatureTests
     {
+        private const string Wsu = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd";
+        private const string Wsse = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
+
         private const string Document =
             "<doc xmlns:wsu='urn:wsu'><head Id='h1'>title</head><body wsu:Id='b1'>text</body><place/></doc>";
 
@@ -80,11 +84,35 @@ namespace ZalroRio.Tests
             Assert.True(signature.Verify());
         }
 
-        [Fact]
-        public void SignWithKeyFromCspVerifiesWithThatKey()
+        private static string NewContainer()
         {
-            var signature = Signature();
-            var container = "zalrorio-test-" + Guid.NewGuid().ToString("N");
+            return "zalrorio-test-" + Guid.NewGuid().ToString("N");
+        }
+
+        private static XmlElement SignatureElement(XmlDocument signed)
+        {
+            return (XmlElement)signed.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0];
+        }
+
+        private static SignedXml LoadSignedXml(XmlDocument signed)
+        {
+            var signedXml = new SignedXml(signed);
+            signedXml.LoadXml(SignatureElement(signed));
+            return signedXml;
+        }
+
+        [Fact]
+        public void SignWithKeyFromCspVerifiesWithThatKeyAndThroughTheTokenReference()
+        {
+            var container = NewContainer();
+            var pfx = new X509Certificate2(Convert.FromBase64String(TestData.Read("user.pfx.b64")), "", X509KeyStorageFlags.Exportable);
+            using (var rsa = new RSACryptoServiceProvider(new CspParameters(1, null, container)))
+            {
+                rsa.ImportParameters(((RSA)pfx.PrivateKey).ExportParameters(true));
+                rsa.PersistKeyInCsp = true;
+            }
+
+            var signature = new XMLSignature { Content = Load("<doc xmlns:wsu='" + Wsu + "'><head Id='h1'>title</head><tok wsu:Id='cert'>" + Convert.ToBase64String(pfx.RawData) + "</tok></doc>") };
             var key = signature.CreateKeyFromCSP("PROV_RSA_FULL", null, container);
             signature.AddReferenceByXPath("/doc/head", true, null, null, null);
 
@@ -92,12 +120,34 @@ namespace ZalroRio.Tests
 
             var signed = new XmlDocument { PreserveWhitespace = true };
             signed.LoadXml(signature.SignedContent.Xml);
-            var signatureElement = (XmlElement)signed.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0];
+            var signatureElement = SignatureElement(signed);
             Assert.EndsWith(signatureElement["ds:SignatureValue"].InnerText, value);
-            var signedXml = new SignedXml(signed);
-            signedXml.LoadXml(signatureElement);
-            Assert.True(signedXml.CheckSignature(new RSACryptoServiceProvider(new CspParameters(1, null, container))));
+            Assert.True(LoadSignedXml(signed).CheckSignature(new RSACryptoServiceProvider(new CspParameters(1, null, container))));
             Assert.False(signature.Verify());
+
+            var keyInfo = signed.CreateElement("ds", "KeyInfo", SignedXml.XmlDsigNamespaceUrl);
+            var tokenReference = keyInfo.AppendChild(signed.CreateElement("o", "SecurityTokenReference", Wsse));
+            tokenReference.AppendChild(signed.CreateElement("o", "Reference", Wsse)).Attributes.Append(signed.CreateAttribute("URI")).Value = "#cert";
+            signatureElement.InsertAfter(keyInfo, signatureElement["ds:SignatureValue"]);
+            var verifier = new XMLSignature { SignedContent = Load(signed.OuterXml) };
+            Assert.True(verifier.Verify());
+            Assert.False(VerifyAltered(verifier, ">title<", ">other<"));
+        }
+
+        [Fact]
+        public void SignWithDssKeyFromCspUsesDsaSha1()
+        {
+            var signature = Signature();
+            var container = NewContainer();
+            signature.AddReferenceByXPath("/doc/head", true, null, null, null);
+
+            signature.SignWitPrivateKey(signature.CreateKeyFromCSP("PROV_DSS_DH", null, container));
+
+            var signed = new XmlDocument { PreserveWhitespace = true };
+            signed.LoadXml(signature.SignedContent.Xml);
+            var signedXml = LoadSignedXml(signed);
+            Assert.Equal("http://www.w3.org/2000/09/xmldsig#dsa-sha1", signedXml.SignatureMethod);
+            Assert.True(signedXml.CheckSignature(new DSACryptoServiceProvider(new CspParameters(13, null, container))));
         }
 
         [Fact]
