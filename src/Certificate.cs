@@ -205,6 +205,7 @@ namespace ZalroRio
 
             // Очистка кеша
             _isCertificatePublicKeyWrapped = false;
+            _isCertificatePrivateKeyWrapped = false;
             _keyUsage = null;
             _privateKey = null;
             _publicKey = null;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -27,8 +28,7 @@ namespace ZalroRio
     }
 
     /// <summary>
-    /// Keyed by collection index, so the cache only stays aligned while indices do not shift under
-    /// it.
+    /// Keyed by collection index; Remove moves the keys after the removed one down.
     /// </summary>
     private readonly Dictionary<int, ICertificate> _internalCache = new Dictionary<int, ICertificate>();
 
@@ -92,23 +92,21 @@ namespace ZalroRio
     }
 
     /// <summary>
-    /// Scans the whole cache so the last matching wrapper's key is the one removed; other cached
-    /// indices are not renumbered.
+    /// The wrapper cached for the removed index is dropped, and the wrappers after it move down
+    /// with the collection.
     /// </summary>
     public void Remove(ICertificate certificate)
     {
+      int key = NativeCertificates.IndexOf(Helper.ExtractDotNetCertificate(certificate));
       NativeCertificates.Remove(Helper.ExtractDotNetCertificate(certificate));
-      int? key = null;
-      foreach (var keyValuePair in _internalCache)
+      if(key >= 0)
       {
-        if (Equals(Helper.ExtractDotNetCertificate(keyValuePair.Value), Helper.ExtractDotNetCertificate(certificate)))
+        _internalCache.Remove(key);
+        foreach (var index in _internalCache.Keys.Where(cachedIndex => cachedIndex > key).OrderBy(cachedIndex => cachedIndex).ToList())
         {
-          key = keyValuePair.Key;
+          _internalCache[index - 1] = _internalCache[index];
+          _internalCache.Remove(index);
         }
-      }
-      if(key.HasValue)
-      {
-        _internalCache.Remove(key.Value);
       }
     }
   }

@@ -38,13 +38,19 @@ namespace ZalroRio
         {
             bool b = true;
 
-            // In async mode the call returns true at once; a parse error on the pool thread is not
-            // caught, and XmlDocument changes later.
+            // In async mode the call returns true at once and XmlDocument changes later; text that
+            // does not load leaves the document as it was.
             if (Async)
             {
                 ThreadPool.QueueUserWorkItem(state =>
                     {
-                        XmlDocument = LoadInternal(xml, ValidateOnParse, PreserveWhiteSpace, ResolveExternals);                        
+                        try
+                        {
+                            XmlDocument = LoadInternal(xml, ValidateOnParse, PreserveWhiteSpace, ResolveExternals);
+                        }
+                        catch (Exception)
+                        {
+                        }
                     });
             }
             else
@@ -126,10 +132,10 @@ namespace ZalroRio
                 xmlDocument.Load(textReader);
             }
 
-            if (validate)
+            if (validate && xmlDocument.Schemas.Count > 0)
             {
-                // Validation needs schemas already set on the document; the first error is thrown
-                // as the component's exception.
+                // Validation runs against the schemas set on the document; the first error is
+                // thrown as the component's exception.
                 xmlDocument.Validate((s, e) =>
                 {
                     if (e.Exception != null)

@@ -373,7 +373,7 @@ namespace ZalroRio
                 }
                 else
                 {
-                    placeholderParent.AppendChild(signatureElement);
+                    placeholderParent.PrependChild(signatureElement);
                 }
             }
         }

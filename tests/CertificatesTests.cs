@@ -25,6 +25,9 @@ namespace ZalroRio.Tests
             certificates.Remove(user);
             Assert.Equal(1, certificates.Count);
             Assert.Equal(other.Thumbprint, certificates.Item(0).Thumbprint);
+            var ca = TestData.Import("ca.pem");
+            certificates.Add(ca);
+            Assert.Equal(ca.Thumbprint, certificates.Item(1).Thumbprint);
         }
     }
 }

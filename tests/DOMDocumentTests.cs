@@ -19,5 +19,13 @@ namespace ZalroRio.Tests
         {
             Assert.False(new DOMDocument().Load("not xml"));
         }
+
+        [Fact]
+        public void LoadWithValidateOnParseReadsXml()
+        {
+            var document = new DOMDocument { ValidateOnParse = true };
+            Assert.True(document.Load("<root/>"));
+            Assert.Equal("<root />", document.Xml);
+        }
     }
 }

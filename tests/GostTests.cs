@@ -34,6 +34,7 @@ namespace ZalroRio.Tests
             {
                 Assert.IsType(type, hash);
                 Assert.Equal(digest, Hex(hash.ComputeHash(data)));
+                Assert.Equal(digest, Hex(hash.ComputeHash(data)));
             }
 
             using (var hash = HashAlgorithm.Create(uri))
@@ -73,7 +74,7 @@ namespace ZalroRio.Tests
 
         private static AsymmetricAlgorithm Key(string name, int providerType)
         {
-            var parameters = new CspParameters(providerType, null, name);
+            var parameters = new CspParameters(providerType, null, name) { Flags = CspProviderFlags.UseExistingKey };
             return name == "gost2001" ? new Gost3410(parameters)
                 : name == "gost2012_256" ? (AsymmetricAlgorithm)new Gost3410_2012_256(parameters)
                 : new Gost3410_2012_512(parameters);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Xml;
@@ -7,6 +8,7 @@ using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Tsp;
 using Xunit;
 using ZalroRio.Tsa;
+using ZalroRio.XmlSignature;
 using ZalroRio.XmlSignature.XadesTimestampProvider;
 
 namespace ZalroRio.Tests
@@ -64,9 +66,29 @@ namespace ZalroRio.Tests
             var port = CRLTests.FreePort();
             using (new TimeStampAuthority(port, "text/plain"))
             {
-                var error = Assert.Throws<ZalroRioException>(() => Signed(port, "http://www.w3.org/2000/09/xmldsig#sha1", s => s.Sign(TestData.Import("user.pfx.b64"))));
-                Assert.Contains("invalid content type of the TSA: text/plain", error.Message);
+                // More replies than a host's connection limit: each must give its connection back.
+                for (var i = 0; i < 3; i++)
+                {
+                    var error = Assert.Throws<ZalroRioException>(() => Signed(port, "http://www.w3.org/2000/09/xmldsig#sha1", s => s.Sign(TestData.Import("user.pfx.b64"))));
+                    Assert.Contains("invalid content type of the TSA: text/plain", error.Message);
+                }
             }
+        }
+
+        [Fact]
+        public void TimestampGoesIntoTheSignatureItIsAppendedTo()
+        {
+            var document = new XmlDocument();
+            document.LoadXml("<doc xmlns:ds='http://www.w3.org/2000/09/xmldsig#' xmlns:xds='http://uri.etsi.org/01903/v1.1.1#'>" +
+                "<ds:Signature><ds:SignatureValue>AA==</ds:SignatureValue><ds:Object><xds:QualifyingProperties><xds:UnsignedProperties/></xds:QualifyingProperties></ds:Object></ds:Signature>" +
+                "<ds:Signature><ds:SignatureValue>AQ==</ds:SignatureValue></ds:Signature></doc>");
+            var second = (XmlElement)document.DocumentElement.LastChild;
+
+            XadesTimestampAppender.Append(second, "http://www.w3.org/2000/09/xmldsig#sha1", hash => hash, "ds", "xds");
+
+            // Signature/Object/QualifyingProperties/UnsignedProperties/UnsignedSignatureProperties/SignatureTimeStamp
+            var stamp = Assert.Single(document.GetElementsByTagName("SignatureTimeStamp", "http://uri.etsi.org/01903/v1.1.1#").OfType<XmlNode>());
+            Assert.Same(second, stamp.ParentNode.ParentNode.ParentNode.ParentNode.ParentNode);
         }
     }
 }

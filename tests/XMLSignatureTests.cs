@@ -82,6 +82,12 @@ namespace ZalroRio.Tests
             Assert.Null(signed.SelectSingleNode("/doc/place"));
             Assert.Equal("Signature", signed.DocumentElement.LastChild.LocalName);
             Assert.True(signature.Verify());
+
+            var first = new XMLSignature { Content = Load("<doc><place/><head Id='h1'>title</head></doc>") };
+            first.AddReferenceByXPath("/doc/head", true, null, null, "/doc/place");
+            first.Sign(TestData.Import("user.pfx.b64"));
+            signed.LoadXml(first.SignedContent.Xml);
+            Assert.Equal("Signature", signed.DocumentElement.FirstChild.LocalName);
         }
 
         private static string NewContainer()

@@ -38,6 +38,9 @@ namespace ZalroRio.Algorithms
 
         public override void Initialize()
         {
+            // A finished hash object can't be reused, so each computation starts with a new one.
+            _hashAlg?.Dispose();
+            _hashAlg = null;
             InitializeHashAlg();
         }
 

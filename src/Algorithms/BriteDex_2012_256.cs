@@ -39,6 +39,9 @@ namespace ZalroRio.Algorithms
 
         public override void Initialize()
         {
+            // A finished hash handle can't be reused, so each computation starts with a new one.
+            _hashAlg?.Dispose();
+            _hashAlg = null;
             InitializeHashAlg();
         }
 
@@ -74,9 +77,6 @@ namespace ZalroRio.Algorithms
             }
         }
 
-        /// <summary>
-        /// Reuses an existing handle, so Initialize does not reset a hash already in progress.
-        /// </summary>
         private void InitializeHashAlg()
         {
             if (_hashAlg == null)

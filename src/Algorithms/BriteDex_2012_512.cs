@@ -57,7 +57,9 @@ namespace ZalroRio.Algorithms
         /// </summary>
         public override void Initialize()
         {
-            // Does nothing once a hash object exists, so accumulated state is not reset here.
+            // A finished hash object can't be reused, so each computation starts with a new one.
+            _hashAlg?.Dispose();
+            _hashAlg = null;
             InitializeHashAlg();
         }
 
@@ -78,8 +80,6 @@ namespace ZalroRio.Algorithms
         /// <returns></returns>
         protected override byte[] HashFinal()
         {
-            // The same hash object is kept after HashFinal, so a later computation continues from
-            // that object rather than a fresh one.
             return HashAlg.GetHash();
         }
 

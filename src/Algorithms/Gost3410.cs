@@ -149,5 +149,13 @@ namespace ZalroRio.Algorithms
         {
             get { return _asymmetricAlgorithm.KeyExchangeAlgorithm; }
         }
+
+        /// <inheritdoc />
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                _asymmetricAlgorithm.Dispose();
+            base.Dispose(disposing);
+        }
     }
 }

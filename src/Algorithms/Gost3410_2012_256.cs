@@ -110,5 +110,12 @@ namespace ZalroRio.Algorithms
     {
       get { return _asymmetricAlgorithm.KeyExchangeAlgorithm; }
     }
+
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing)
+        _asymmetricAlgorithm.Dispose();
+      base.Dispose(disposing);
+    }
   }
 }

@@ -37,7 +37,8 @@ namespace ZalroRio.Algorithms
       
        public void ImportCspBlob(byte[] rawData)
         {
-            // Replaces any context already held without disposing it.
+            // Replaces any context already held, which is disposed first.
+            _csp?.Dispose();
             _csp = CryptoProvider.Open(rawData, _cspTypeId);
         }
 

@@ -40,10 +40,11 @@ namespace ZalroRio.Algorithms
 
         /// <summary>
         /// Replaces the provider with a verify-only one that holds the imported public key blob;
-        /// any earlier provider is not disposed here.
+        /// any earlier provider is disposed first.
         /// </summary>
         public void ImportCspBlob(byte[] rawData)
         {
+            _csp?.Dispose();
             _csp = CryptoProvider.Open(rawData, _cspTypeId);
         }
 

@@ -40,7 +40,8 @@ namespace ZalroRio.Algorithms
 
 	    public void ImportCspBlob(byte[] rawData)
         {
-            // Replaces any provider opened earlier without disposing it.
+            // Replaces any provider opened earlier, which is disposed first.
+            _csp?.Dispose();
             _csp = CryptoProvider.Open(rawData, _cspTypeId);
         }
 

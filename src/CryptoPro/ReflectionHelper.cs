@@ -95,9 +95,7 @@ namespace ZalroRio.CryptoPro
         /// <returns></returns>
         public static object GetPrivatePropery<T>(T target, string name)
         {
-            // No Instance or Static flag is passed, so this lookup returns null and the GetValue
-            // call then throws.
-            var property = typeof(T).GetProperty(name, BindingFlags.NonPublic).GetValue(target, new object[] { });
+            var property = typeof(T).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target, new object[] { });
             return property;
         }
 

@@ -35,7 +35,11 @@ namespace ZalroRio.WinAPI
         {
             CryptoProvider provider = new CryptoProvider(cspParameters.ProviderType);
 
-            uint providerFlags = (uint)cspParameters.Flags;
+            // Of the managed flags only these two have CryptAcquireContext counterparts; the others
+            // are about keys, not the context.
+            uint providerFlags = (cspParameters.Flags & CspProviderFlags.UseMachineKeyStore) != 0 ? WinCrypto.CRYPT_MACHINE_KEYSET : 0;
+            if ((cspParameters.Flags & CspProviderFlags.NoPrompt) != 0)
+                providerFlags |= WinCrypto.CRYPT_SILENT;
 
             // With neither a container nor flags, a verify-only context is asked for, so no key
             // container has to exist.

@@ -58,7 +58,7 @@ namespace ZalroRio.WinAPI
                 case 8L:
                     return "The operating system ran out of memory during the operation.";
 
-                case 107L:
+                case 170L:
                     return "Some CSPs set this error if the CRYPT_DELETEKEYSET flag value is set and another thread or process is using this key container.";
 
 

@@ -53,21 +53,20 @@ namespace ZalroRio.WinAPI
 
             public void Close()
             {
-                // The zero check keeps Dispose followed by the finalizer from releasing the same
-                // context twice.
+                // The handle is cleared before the calls, so neither Dispose nor the finalizer
+                // releases the same context twice, even when a call below throws.
                 if (_hContext != System.IntPtr.Zero)
                 {
-                    WinSmartCardAPIInvoke.CheckLastError(
-                        WinSmartCardAPIInvoke.SCardIsValidContext(_hContext)
-                    );
-
-                    WinSmartCardAPIInvoke.CheckLastError(
-                        WinSmartCardAPIInvoke.SCardReleaseContext(_hContext)
-                    );
-
-                    // Reached only when both calls succeed; if either throws, the handle stays
-                    // set.
+                    IntPtr hContext = _hContext;
                     _hContext = IntPtr.Zero;
+
+                    WinSmartCardAPIInvoke.CheckLastError(
+                        WinSmartCardAPIInvoke.SCardIsValidContext(hContext)
+                    );
+
+                    WinSmartCardAPIInvoke.CheckLastError(
+                        WinSmartCardAPIInvoke.SCardReleaseContext(hContext)
+                    );
                 }
             }
 
@@ -83,8 +82,8 @@ namespace ZalroRio.WinAPI
             }
 
             /// <summary>
-            /// Runs on the finalizer thread when Dispose was never called; an exception thrown by
-            /// Close here is not caught.
+            /// Runs on the finalizer thread when Dispose was never called or its Close threw; a
+            /// context that Close already took is not released again.
             /// </summary>
             ~Context()
             {

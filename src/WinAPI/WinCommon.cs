@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 namespace ZalroRio.WinAPI
@@ -8,7 +9,7 @@ namespace ZalroRio.WinAPI
         public struct SECURITY_ATTRIBUTES
         {
             public int nLength;
-            public int lpSecurityDescriptor;
+            public IntPtr lpSecurityDescriptor;
             public int bInheritHandle;
         }
 

@@ -7,6 +7,8 @@ namespace ZalroRio.WinAPI
     {
         public const string DLL_ADVAPI32 = "advapi32.dll";
         public const uint CRYPT_VERIFYCONTEXT = 0xF0000000;
+        public const uint CRYPT_MACHINE_KEYSET = 0x20;
+        public const uint CRYPT_SILENT = 0x40;
         public const uint NTE_BAD_SIGNATURE = 0x80090006;
     }
 

@@ -31,11 +31,11 @@ namespace ZalroRio.XmlSignature
             var xmlBuilder = new XmlElementsBuilder(xmldsigPrefix, xadesPrefix);
 
             // Если в дереве не обнаружен элемент QualifyingProperties, то создаем все необходимые элементы
-            var qualifyingPropertiesNode = (XmlElement) signatureElement.SelectSingleNode("//xades:QualifyingProperties", xnm);
+            var qualifyingPropertiesNode = (XmlElement) signatureElement.SelectSingleNode(".//xades:QualifyingProperties", xnm);
             if (qualifyingPropertiesNode == null)
             {
                 //Если не нашли Object - создаем новый
-                var objectNode = (XmlElement) signatureElement.SelectSingleNode("//ds:Object", xnm);
+                var objectNode = (XmlElement) signatureElement.SelectSingleNode(".//ds:Object", xnm);
                 if (objectNode == null)
                 {
                     objectNode = xmlBuilder.AddXmlDsigElement(signatureElement, "Object");
@@ -44,14 +44,14 @@ namespace ZalroRio.XmlSignature
                 qualifyingPropertiesNode = xmlBuilder.AddXadesElement(objectNode, "QualifyingProperties");
             }
 
-            // These "//" lookups are also document-wide, despite the context node.
-            XmlElement unsignedPropertiesNode = (XmlElement) qualifyingPropertiesNode.SelectSingleNode("//xades:UnsignedProperties", xnm);
+            // These ".//" lookups stay inside this signature's own elements.
+            XmlElement unsignedPropertiesNode = (XmlElement) qualifyingPropertiesNode.SelectSingleNode(".//xades:UnsignedProperties", xnm);
             if (unsignedPropertiesNode == null)
             {
                 unsignedPropertiesNode = xmlBuilder.AddXadesElement(qualifyingPropertiesNode, "UnsignedProperties");
             }
 
-            XmlElement unsignedSignaturePropertiesNode = (XmlElement) unsignedPropertiesNode.SelectSingleNode("//xades:UnsignedSignatureProperties", xnm);
+            XmlElement unsignedSignaturePropertiesNode = (XmlElement) unsignedPropertiesNode.SelectSingleNode(".//xades:UnsignedSignatureProperties", xnm);
             if (unsignedSignaturePropertiesNode == null)
             {
                 unsignedSignaturePropertiesNode = xmlBuilder.AddXadesElement(unsignedPropertiesNode, "UnsignedSignatureProperties");

@@ -3,7 +3,8 @@
    with the CryptoPro parameters, GOST R 34.11-2012 (256 and 512) and GOST R 34.10 signatures.
    It offers provider types 2, 77 and 78, not CryptoPro's 75. A named key container is the plain
    file <container>.key in the folder ZALRORIO_KEY_CONTAINERS names (the CryptoPro stand-in reads
-   the same files): the curve's OID, then the private key in hex, big-endian.
+   the same files): the curve's OID, then the private key in hex, big-endian. The machine's key
+   sets (CRYPT_MACHINE_KEYSET) are the same files.
    A signature is s||r, big-endian; the hash is read as a little-endian number. */
 #include <stdio.h>
 #include <stdlib.h>
@@ -12,6 +13,8 @@
 #include "winapi.h"
 
 #define CRYPT_VERIFYCONTEXT 0xF0000000u
+#define CRYPT_MACHINE_KEYSET 0x20u
+#define CRYPT_SILENT 0x40u
 #define HP_HASHVAL 2
 #define HP_HASHSIZE 4
 #define ERROR_MORE_DATA 234u
@@ -60,7 +63,7 @@ BOOL CryptAcquireContextW(uintptr_t *phProv, const WCHAR *pszContainer, const WC
 {
     if (dwProvType != 2 && dwProvType != 77 && dwProvType != 78)
         return fail(NTE_PROV_TYPE_NOT_DEF);
-    if ((dwFlags & ~CRYPT_VERIFYCONTEXT) != 0)
+    if ((dwFlags & ~(CRYPT_VERIFYCONTEXT | CRYPT_MACHINE_KEYSET | CRYPT_SILENT)) != 0)
         return fail(NTE_BAD_FLAGS);
     PROVIDER *provider = calloc(1, sizeof(PROVIDER));
     if (!(dwFlags & CRYPT_VERIFYCONTEXT) && pszContainer != NULL) {

@@ -38,14 +38,19 @@ namespace ZalroRio.XmlSignature.XadesTimestampProvider
             {
                 requestStream.Write(requestBinary, 0, requestBinary.Length);
             }
-            WebResponse response = request.GetResponse();
-            Stream responseStream = response.GetResponseStream();
-            // The content type is checked before parsing; any other reply is rejected without
-            // reading the body.
-            if (response.ContentType != "application/timestamp-reply")
-                throw new ZalroRioException(
-                    "Response with invalid content type of the TSA: " + response.ContentType);
-            TimeStampResponse tsp = new TimeStampResponse(responseStream);
+            TimeStampResponse tsp;
+            using (WebResponse response = request.GetResponse())
+            {
+                Stream responseStream = response.GetResponseStream();
+                // The content type is checked before parsing; any other reply is rejected without
+                // reading the body.
+                if (response.ContentType != "application/timestamp-reply")
+                    throw new ZalroRioException(
+                        "Response with invalid content type of the TSA: " + response.ContentType);
+                tsp = new TimeStampResponse(responseStream);
+            }
+            if (tsp.TimeStampToken == null)
+                throw new ZalroRioException("Rfc3161 server provided invalid response: " + tsp.GetStatusString());
             AttributeTable tsa = tsp.TimeStampToken.SignedAttributes;
             // When both SigningCertificate and SigningCertificateV2 are signed attributes, the
             // older one is cleared from the attribute table's private hashtable so only V2, the
