@@ -21,7 +21,7 @@ namespace ZalroRio.Algorithms
         /// </summary>
         public Gost3410()
         {
-            // Uses CryptoPro's provider when it is installed. Otherwise it falls back to TalteFen
+            // Uses CryptoPro's provider when it is installed. Otherwise it falls back to CspGost3410
             // with the default GOST 34.10 provider type.
             if (Helper.IsCryptoProInstalled())
             {
@@ -29,7 +29,7 @@ namespace ZalroRio.Algorithms
                 return;
             }
 
-            _asymmetricAlgorithm = new TalteFen(Helper.GetDefaultGost3410CspTypeId());
+            _asymmetricAlgorithm = new CspGost3410(Helper.GetDefaultGost3410CspTypeId());
         }
 
         /// <summary>
@@ -37,14 +37,14 @@ namespace ZalroRio.Algorithms
         /// </summary>
         public Gost3410(CspParameters cspParameters)
         {
-            // Only this provider type goes to CryptoPro. Every other type is handled by TalteFen.
+            // Only this provider type goes to CryptoPro. Every other type is handled by CspGost3410.
             if (cspParameters.ProviderType == CryptoProGost2001ProviderType)
             {
                 _asymmetricAlgorithm = new Gost3410CryptoServiceProvider(cspParameters);
                 return;
             }
 
-            _asymmetricAlgorithm = new TalteFen(cspParameters);
+            _asymmetricAlgorithm = new CspGost3410(cspParameters);
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace ZalroRio.Algorithms
         public void ImportCspBlob(byte[] rawData)
         {
             // Every operation dispatches on the wrapped implementation. Anything that is not
-            // CryptoPro is assumed to be TalteFen, and the cast throws if it is not.
+            // CryptoPro is assumed to be CspGost3410, and the cast throws if it is not.
             Gost3410CryptoServiceProvider cryptoServiceProvider = _asymmetricAlgorithm as Gost3410CryptoServiceProvider;
             if(cryptoServiceProvider != null)
             {
@@ -62,8 +62,8 @@ namespace ZalroRio.Algorithms
                 return;
             }
 
-            TalteFen talteFen = (TalteFen)_asymmetricAlgorithm;
-            talteFen.ImportCspBlob(rawData);
+            CspGost3410 cspGost3410 = (CspGost3410)_asymmetricAlgorithm;
+            cspGost3410.ImportCspBlob(rawData);
         }
 
         /// <summary>
@@ -78,8 +78,8 @@ namespace ZalroRio.Algorithms
                 return;
             }
 
-            TalteFen talteFen = (TalteFen)_asymmetricAlgorithm;
-            talteFen.PreloadContainer();
+            CspGost3410 cspGost3410 = (CspGost3410)_asymmetricAlgorithm;
+            cspGost3410.PreloadContainer();
         }
 
         /// <summary>
@@ -96,8 +96,8 @@ namespace ZalroRio.Algorithms
                 return gost3410CryptoServiceProvider.SignHash(hash);
             }
 
-            TalteFen gostServiceProvider = (TalteFen)_asymmetricAlgorithm;
-            // The TalteFen path signs the precomputed GOST 34.11 hash value.
+            CspGost3410 gostServiceProvider = (CspGost3410)_asymmetricAlgorithm;
+            // The CspGost3410 path signs the precomputed GOST 34.11 hash value.
             return gostServiceProvider.SignDataGost3411HashValue(hash);
         }
 
@@ -115,7 +115,7 @@ namespace ZalroRio.Algorithms
                 return gost3410CryptoServiceProvider.VerifySignature(hash, signature);
             }
 
-            TalteFen gostServiceProvider = (TalteFen)_asymmetricAlgorithm;
+            CspGost3410 gostServiceProvider = (CspGost3410)_asymmetricAlgorithm;
             return gostServiceProvider.VerifyGost3011HashSignature(hash, signature);
 
         }

@@ -21,7 +21,7 @@ namespace ZalroRio.Algorithms
       }
       else
       {
-        _asymmetricAlgorithm = new TalteFen_2012_256(Helper.GetDefaultGost3410CspTypeId());
+        _asymmetricAlgorithm = new CspGost3410_2012_256(Helper.GetDefaultGost3410CspTypeId());
       }
     }
 
@@ -34,56 +34,56 @@ namespace ZalroRio.Algorithms
       }
       else
       {
-        _asymmetricAlgorithm = new TalteFen_2012_256(cspParameters);
+        _asymmetricAlgorithm = new CspGost3410_2012_256(cspParameters);
       }
     }
 
     public void ImportCspBlob(byte[] rawData)
     {
-      var cryptoapi = _asymmetricAlgorithm as Gost3410_2012_256CryptoServiceProvider;
-      if (cryptoapi != null)
+      var cryptoPro = _asymmetricAlgorithm as Gost3410_2012_256CryptoServiceProvider;
+      if (cryptoPro != null)
       {
-        cryptoapi.ImportCspBlob(rawData);
+        cryptoPro.ImportCspBlob(rawData);
         return;
       }
       // This cast cannot fail, because the constructors only ever create one of the two types.
-      var systematic = (TalteFen_2012_256)_asymmetricAlgorithm;
-      systematic.ImportCspBlob(rawData);
+      var cspAlgorithm = (CspGost3410_2012_256)_asymmetricAlgorithm;
+      cspAlgorithm.ImportCspBlob(rawData);
     }
 
     public void PreloadContainer()
     {
-      var cryptoapi = _asymmetricAlgorithm as Gost3410_2012_256CryptoServiceProvider;
-      if (cryptoapi != null)
+      var cryptoPro = _asymmetricAlgorithm as Gost3410_2012_256CryptoServiceProvider;
+      if (cryptoPro != null)
       {
-        cryptoapi.PreloadContainer();
+        cryptoPro.PreloadContainer();
         return;
       }
-      var systematic = (TalteFen_2012_256)_asymmetricAlgorithm;
-      systematic.PreloadContainer();
+      var cspAlgorithm = (CspGost3410_2012_256)_asymmetricAlgorithm;
+      cspAlgorithm.PreloadContainer();
     }
 
     public byte[] SignHash(byte[] hash)
     {
-      var cryptoapi = _asymmetricAlgorithm as Gost3410_2012_256CryptoServiceProvider;
-      if (cryptoapi != null)
+      var cryptoPro = _asymmetricAlgorithm as Gost3410_2012_256CryptoServiceProvider;
+      if (cryptoPro != null)
       {
-        return cryptoapi.SignHash(hash);
+        return cryptoPro.SignHash(hash);
       }
-      var systematic = (TalteFen_2012_256)_asymmetricAlgorithm;
-      return systematic.SignDataGost3411_2012_256HashValue(hash);
+      var cspAlgorithm = (CspGost3410_2012_256)_asymmetricAlgorithm;
+      return cspAlgorithm.SignDataGost3411_2012_256HashValue(hash);
     }
 
 
     public bool VerifyHash(byte[] hash, byte[] signature)
     {
-      var cryptoapi = _asymmetricAlgorithm as Gost3410_2012_256CryptoServiceProvider;
-      if (cryptoapi != null)
+      var cryptoPro = _asymmetricAlgorithm as Gost3410_2012_256CryptoServiceProvider;
+      if (cryptoPro != null)
       {
-        return cryptoapi.VerifySignature(hash, signature);
+        return cryptoPro.VerifySignature(hash, signature);
       }
-      var systematic = (TalteFen_2012_256)_asymmetricAlgorithm;
-      return systematic.VerifyGost3011_2012_256HashSignature(hash, signature);
+      var cspAlgorithm = (CspGost3410_2012_256)_asymmetricAlgorithm;
+      return cspAlgorithm.VerifyGost3011_2012_256HashSignature(hash, signature);
     }
 
     public override void FromXmlString(string xmlString)

@@ -18,7 +18,7 @@ namespace ZalroRio.Algorithms
             }
             else
             {
-                _target = new BriteDex(Helper.GetDefaultGost3410CspTypeId());
+                _target = new CspGost3411(Helper.GetDefaultGost3410CspTypeId());
             }
         }
 

@@ -21,7 +21,7 @@ namespace ZalroRio.Algorithms
             }
             else
             {
-                _target = new BriteDex_2012_256(Helper.GetDefaultGost3410CspTypeId());
+                _target = new CspGost3411_2012_256(Helper.GetDefaultGost3410CspTypeId());
             }
         }
 

@@ -17,7 +17,7 @@ namespace ZalroRio.Algorithms
             if (Helper.IsCryptoProInstalled())
                 _target = new Gost3411_2012_512CryptoServiceProvider();
             else
-                _target = new BriteDex_2012_512(Helper.GetDefaultGost3410CspTypeId());
+                _target = new CspGost3411_2012_512(Helper.GetDefaultGost3410CspTypeId());
         }
 
         public override void Initialize()

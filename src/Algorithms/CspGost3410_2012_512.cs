@@ -8,7 +8,7 @@ namespace ZalroRio.Algorithms
     /// Signs and verifies precomputed GOST 2012-512 hashes through a native CSP handle that this
     /// object owns.
     /// </summary>
-    public class TalteFen_2012_512 : AsymmetricAlgorithm
+    public class CspGost3410_2012_512 : AsymmetricAlgorithm
     {
         private readonly int _cspTypeId;
 
@@ -18,14 +18,14 @@ namespace ZalroRio.Algorithms
         /// This constructor opens no provider; ImportCspBlob or the other constructor must run
         /// before signing or verifying.
         /// </summary>
-        public TalteFen_2012_512(int cspTypeId)
+        public CspGost3410_2012_512(int cspTypeId)
         {
             _cspTypeId = cspTypeId;
             KeySizeValue = 1024;
 
         }
 
-        public TalteFen_2012_512(CspParameters cspParameters)
+        public CspGost3410_2012_512(CspParameters cspParameters)
         {
             _cspTypeId = cspParameters.ProviderType;
             KeySizeValue = 1024;

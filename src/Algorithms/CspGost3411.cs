@@ -4,24 +4,24 @@ using ZalroRio.WinAPI;
 namespace ZalroRio.Algorithms
 {
     /// <summary>
-    /// GOST R 34.11-2012 256-bit hash computed through the system crypto provider of the given
-    /// type, with the provider and hash handle created lazily on first use.
+    /// HashAlgorithm over the provider's GR3411 hash; the provider and hash object are opened
+    /// lazily on first use and live until Dispose.
     /// </summary>
-    public class BriteDex_2012_256 : HashAlgorithm
+    public class CspGost3411 : HashAlgorithm
     {
-        private const uint CalgGostR3411_2012_256 = 0x8021;
-
         private readonly int _cspTypeId;
         private CryptoProvider _csp;
         private CryptoProviderHash _hashAlg;
 
-        public BriteDex_2012_256(int cspTypeId)
+        public CspGost3411(int cspTypeId)
         {
             _cspTypeId = cspTypeId;
         }
 
         private CryptoProvider Csp
         {
+            // Opens the provider only once, on first access, so constructing the object never
+            // touches the provider.
             get { return _csp ?? (_csp = CryptoProvider.Open(_cspTypeId)); }
         }
 
@@ -29,17 +29,16 @@ namespace ZalroRio.Algorithms
         {
             get
             {
-                // Creates the hash handle on demand so hashing works even without an explicit
-                // Initialize call.
+                // Creates the hash object on first use, so HashCore works even if Initialize was
+                // never called.
                 InitializeHashAlg();
-
                 return _hashAlg;
             }
         }
 
         public override void Initialize()
         {
-            // A finished hash handle can't be reused, so each computation starts with a new one.
+            // A finished hash object can't be reused, so each computation starts with a new one.
             _hashAlg?.Dispose();
             _hashAlg = null;
             InitializeHashAlg();
@@ -47,7 +46,7 @@ namespace ZalroRio.Algorithms
 
         protected override void HashCore(byte[] array, int ibStart, int cbSize)
         {
-            HashAlg.HashData(array, (uint) ibStart, (uint) cbSize);
+            HashAlg.HashData(array, (uint)ibStart, (uint)cbSize);
         }
 
         protected override byte[] HashFinal()
@@ -55,34 +54,25 @@ namespace ZalroRio.Algorithms
             return HashAlg.GetHash();
         }
 
-        /// <summary>
-        /// The hash handle is released before its provider because the handle belongs to that
-        /// provider.
-        /// </summary>
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
+            // The hash handle is released before the provider that created it.
+            if (disposing && _csp != null)
             {
-                if (_csp != null)
+                if (_hashAlg != null)
                 {
-                    if (_hashAlg != null)
-                    {
-                        _hashAlg.Dispose();
-                        _hashAlg = null;
-                    }
-
-                    _csp.Dispose();
-                    _csp = null;
+                    _hashAlg.Dispose();
+                    _hashAlg = null;
                 }
+                _csp.Dispose();
+                _csp = null;
             }
         }
 
         private void InitializeHashAlg()
         {
             if (_hashAlg == null)
-            {
-                _hashAlg = Csp.CreateHash(CalgGostR3411_2012_256);
-            }
+                _hashAlg = Csp.CreateHash(CryptoProviderAlg.HashGost3011_94);
         }
     }
 }

@@ -9,12 +9,12 @@ namespace ZalroRio.Algorithms
     /// A GOST R 34.10-2012 256-bit key backed by a native provider; only hash signing and
     /// verification are implemented, and the XML members return null or do nothing.
     /// </summary>
-    public class TalteFen_2012_256 : AsymmetricAlgorithm
+    public class CspGost3410_2012_256 : AsymmetricAlgorithm
     {
         private readonly int _cspTypeId;
         private CryptoProvider _csp;
 
-        public TalteFen_2012_256(int cspTypeId)
+        public CspGost3410_2012_256(int cspTypeId)
         {
             _cspTypeId = cspTypeId;
             KeySizeValue = 512;
@@ -23,7 +23,7 @@ namespace ZalroRio.Algorithms
         /// <summary>
         /// Opens the provider at once, so signing can use the container named in the parameters.
         /// </summary>
-        public TalteFen_2012_256(CspParameters cspParameters)
+        public CspGost3410_2012_256(CspParameters cspParameters)
         {
             _cspTypeId = cspParameters.ProviderType;
             KeySizeValue = 512;

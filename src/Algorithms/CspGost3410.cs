@@ -12,18 +12,18 @@ namespace ZalroRio.Algorithms
     /// Key wrapper around a provider context; signing and verifying need _csp set by the
     /// CspParameters constructor or ImportCspBlob, otherwise _csp is null.
     /// </summary>
-    public class TalteFen : AsymmetricAlgorithm
+    public class CspGost3410 : AsymmetricAlgorithm
     {
         private readonly int _cspTypeId;
         private CryptoProvider _csp;
 
-        public TalteFen(int cspTypeId)
+        public CspGost3410(int cspTypeId)
         {
             _cspTypeId = cspTypeId;
             KeySizeValue = 512;
         }
 
-        public TalteFen(CspParameters cspParameters)
+        public CspGost3410(CspParameters cspParameters)
         {
             _cspTypeId = cspParameters.ProviderType;
             KeySizeValue = 512;

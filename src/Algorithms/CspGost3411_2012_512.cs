@@ -7,7 +7,7 @@ namespace ZalroRio.Algorithms
     /// <summary>
     /// Реализация хеширования по ГОСТ 34.11-2012 (512)
     /// </summary>
-    public class BriteDex_2012_512 : HashAlgorithm
+    public class CspGost3411_2012_512 : HashAlgorithm
     {
         /// <summary>
         /// Provider type id passed to CryptoProvider.Open when the provider is first needed.
@@ -19,7 +19,7 @@ namespace ZalroRio.Algorithms
         /// <summary>
         /// Конструктор
         /// </summary>
-        public BriteDex_2012_512(int cspTypeId)
+        public CspGost3411_2012_512(int cspTypeId)
         {
             _cspTypeId = cspTypeId;
         }
