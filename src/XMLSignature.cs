@@ -162,20 +162,20 @@ namespace ZalroRio
             var digestMethod = "http://www.w3.org/2000/09/xmldsig#sha1";
             var signatureMethod = signatureBuilder.SigningKey is DSA ? "http://www.w3.org/2000/09/xmldsig#dsa-sha1" : "http://www.w3.org/2000/09/xmldsig#rsa-sha1";
             var transforms = new Transform[] { new XmlDsigEnvelopedSignatureTransform(), new XmlDsigExcC14NTransform() };
-            if (AsymmetricAlgorithmHelper.IsKnownGost3010(signatureBuilder.SigningKey))
+            if (AsymmetricAlgorithmHelper.IsKnownGost3410(signatureBuilder.SigningKey))
             {
                 digestMethod = "http://www.w3.org/2001/04/xmldsig-more#gostr3411";
                 signatureMethod = "http://www.w3.org/2001/04/xmldsig-more#gostr34102001-gostr3411";
             }
 
-            if (AsymmetricAlgorithmHelper.IsKnownGost3010_2012_256(signatureBuilder.SigningKey))
+            if (AsymmetricAlgorithmHelper.IsKnownGost3410_2012_256(signatureBuilder.SigningKey))
             {
                 digestMethod = "urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34112012-256";
                 signatureMethod =
                     "urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34102012-gostr34112012-256";
             }
 
-            if (AsymmetricAlgorithmHelper.IsKnownGost3010_2012_512(signatureBuilder.SigningKey))
+            if (AsymmetricAlgorithmHelper.IsKnownGost3410_2012_512(signatureBuilder.SigningKey))
             {
                 digestMethod = "urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34112012-512";
                 signatureMethod = "urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34102012-gostr34112012-512";

@@ -53,7 +53,7 @@ namespace ZalroRio.Algorithms
         /// </summary>
         public byte[] SignDataGost3411HashValue(byte[] hashValue)
         {
-            using (CryptoProviderHash hash = _csp.CreateHash(CryptoProviderAlg.HashGost3011_94))
+            using (CryptoProviderHash hash = _csp.CreateHash(CryptoProviderAlg.HashGost3411_94))
             {
                 // hashValue must be a complete GR3411 digest; no data is hashed in this method.
                 hash.SetHashValue(hashValue);
@@ -61,9 +61,9 @@ namespace ZalroRio.Algorithms
             }
         }
 
-        public bool VerifyGost3011HashSignature(byte[] hashValue, byte[] signature)
+        public bool VerifyGost3411HashSignature(byte[] hashValue, byte[] signature)
         {
-            using (CryptoProviderHash hash = _csp.CreateHash(CryptoProviderAlg.HashGost3011_94))
+            using (CryptoProviderHash hash = _csp.CreateHash(CryptoProviderAlg.HashGost3411_94))
             {
                 hash.SetHashValue(hashValue);
                 return _csp.VerifyHash(hash, signature);

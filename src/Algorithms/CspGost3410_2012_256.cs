@@ -63,16 +63,16 @@ namespace ZalroRio.Algorithms
         /// </summary>
         public byte[] SignDataGost3411_2012_256HashValue(byte[] hashValue)
         {
-            using (CryptoProviderHash hash = _csp.CreateHash(CryptoProviderAlg.HashGost3011_2013_256))
+            using (CryptoProviderHash hash = _csp.CreateHash(CryptoProviderAlg.HashGost3411_2012_256))
             {
                 hash.SetHashValue(hashValue);
                 return _csp.SignHash(hash);
             }
         }
 
-        public bool VerifyGost3011_2012_256HashSignature(byte[] hashValue, byte[] signature)
+        public bool VerifyGost3411_2012_256HashSignature(byte[] hashValue, byte[] signature)
         {
-            using (CryptoProviderHash hash = _csp.CreateHash(CryptoProviderAlg.HashGost3011_2013_256))
+            using (CryptoProviderHash hash = _csp.CreateHash(CryptoProviderAlg.HashGost3411_2012_256))
             {
                 hash.SetHashValue(hashValue);
                 return _csp.VerifyHash(hash, signature);

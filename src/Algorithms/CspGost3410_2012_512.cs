@@ -55,7 +55,7 @@ namespace ZalroRio.Algorithms
         {
             // The hash object only carries the hash value supplied by the caller, and no data is
             // hashed here.
-            using (var hash = _csp.CreateHash(CryptoProviderAlg.HashGost3011_2013_512))
+            using (var hash = _csp.CreateHash(CryptoProviderAlg.HashGost3411_2012_512))
             {
                 hash.SetHashValue(hashValue);
                 // The value must already be a 2012-512 hash of the signed data; its length is not
@@ -64,9 +64,9 @@ namespace ZalroRio.Algorithms
             }
         }
 
-        public bool VerifyGost3011_2012_512HashSignature(byte[] hashValue, byte[] signature)
+        public bool VerifyGost3411_2012_512HashSignature(byte[] hashValue, byte[] signature)
         {
-            using (var hash = _csp.CreateHash(CryptoProviderAlg.HashGost3011_2013_512))
+            using (var hash = _csp.CreateHash(CryptoProviderAlg.HashGost3411_2012_512))
             {
                 hash.SetHashValue(hashValue);
                 return _csp.VerifyHash(hash, signature);

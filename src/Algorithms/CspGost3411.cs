@@ -72,7 +72,7 @@ namespace ZalroRio.Algorithms
         private void InitializeHashAlg()
         {
             if (_hashAlg == null)
-                _hashAlg = Csp.CreateHash(CryptoProviderAlg.HashGost3011_94);
+                _hashAlg = Csp.CreateHash(CryptoProviderAlg.HashGost3411_94);
         }
     }
 }

@@ -9,8 +9,6 @@ namespace ZalroRio.Algorithms
     /// </summary>
     public class CspGost3411_2012_256 : HashAlgorithm
     {
-        private const uint CalgGostR3411_2012_256 = 0x8021;
-
         private readonly int _cspTypeId;
         private CryptoProvider _csp;
         private CryptoProviderHash _hashAlg;
@@ -81,7 +79,7 @@ namespace ZalroRio.Algorithms
         {
             if (_hashAlg == null)
             {
-                _hashAlg = Csp.CreateHash(CalgGostR3411_2012_256);
+                _hashAlg = Csp.CreateHash(CryptoProviderAlg.HashGost3411_2012_256);
             }
         }
     }

@@ -105,7 +105,7 @@ namespace ZalroRio.Algorithms
         {
             if (_hashAlg == null)
             {
-                _hashAlg = Csp.CreateHash(CryptoProviderAlg.HashGost3011_2013_512);
+                _hashAlg = Csp.CreateHash(CryptoProviderAlg.HashGost3411_2012_512);
             }
         }
     }

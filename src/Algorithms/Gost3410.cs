@@ -1,5 +1,6 @@
 using CryptoPro.Sharpei;
 using ZalroRio.Helpers;
+using ZalroRio.WinAPI;
 using System.Security.Cryptography;
 
 namespace ZalroRio.Algorithms
@@ -9,11 +10,6 @@ namespace ZalroRio.Algorithms
     /// </summary>
     public class Gost3410 : AsymmetricAlgorithm
     {
-        /// <summary>
-        /// Provider type that is handed straight to CryptoPro's Gost3410CryptoServiceProvider.
-        /// </summary>
-        private const int CryptoProGost2001ProviderType = 75;
-
         private readonly AsymmetricAlgorithm _asymmetricAlgorithm;
 
         /// <summary>
@@ -38,7 +34,7 @@ namespace ZalroRio.Algorithms
         public Gost3410(CspParameters cspParameters)
         {
             // Only this provider type goes to CryptoPro. Every other type is handled by CspGost3410.
-            if (cspParameters.ProviderType == CryptoProGost2001ProviderType)
+            if (cspParameters.ProviderType == CryptoProviderDefinitions.CryptoProCSP)
             {
                 _asymmetricAlgorithm = new Gost3410CryptoServiceProvider(cspParameters);
                 return;
@@ -116,7 +112,7 @@ namespace ZalroRio.Algorithms
             }
 
             CspGost3410 gostServiceProvider = (CspGost3410)_asymmetricAlgorithm;
-            return gostServiceProvider.VerifyGost3011HashSignature(hash, signature);
+            return gostServiceProvider.VerifyGost3411HashSignature(hash, signature);
 
         }
 

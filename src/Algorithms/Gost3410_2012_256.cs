@@ -2,6 +2,7 @@ using System.Security.Cryptography;
 
 using CryptoPro.Sharpei;
 using ZalroRio.Helpers;
+using ZalroRio.WinAPI;
 
 namespace ZalroRio.Algorithms
 {
@@ -27,8 +28,8 @@ namespace ZalroRio.Algorithms
 
     public Gost3410_2012_256(CspParameters cspParameters)
     {
-      // Only provider type 75 goes to the vendor class; every other type goes to the built-in one.
-      if (cspParameters.ProviderType == 75)
+      // Only the CryptoPro provider type goes to the vendor class; every other type goes to the built-in one.
+      if (cspParameters.ProviderType == CryptoProviderDefinitions.CryptoProCSP)
       {
         _asymmetricAlgorithm = new Gost3410_2012_256CryptoServiceProvider(cspParameters);
       }
@@ -83,7 +84,7 @@ namespace ZalroRio.Algorithms
         return cryptoPro.VerifySignature(hash, signature);
       }
       var cspAlgorithm = (CspGost3410_2012_256)_asymmetricAlgorithm;
-      return cspAlgorithm.VerifyGost3011_2012_256HashSignature(hash, signature);
+      return cspAlgorithm.VerifyGost3411_2012_256HashSignature(hash, signature);
     }
 
     public override void FromXmlString(string xmlString)

@@ -93,7 +93,7 @@ namespace ZalroRio.CryptoPro
         /// <param name="target"></param>
         /// <param name="name"></param>
         /// <returns></returns>
-        public static object GetPrivatePropery<T>(T target, string name)
+        public static object GetPrivateProperty<T>(T target, string name)
         {
             var property = typeof(T).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target, new object[] { });
             return property;
@@ -105,7 +105,7 @@ namespace ZalroRio.CryptoPro
         /// <typeparam name="T"></typeparam>
         /// <param name="name"></param>
         /// <returns></returns>
-        public static object GetPrivateStaticProperyValue<T>(string name)
+        public static object GetPrivateStaticPropertyValue<T>(string name)
         {
             // Used by CryptoConfigHelper to reach CryptoConfig's internal algorithm tables.
             var property = typeof(T).GetProperty(name, BindingFlags.Static | BindingFlags.NonPublic)

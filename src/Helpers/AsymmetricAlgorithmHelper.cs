@@ -13,7 +13,7 @@ namespace ZalroRio.Helpers
         /// </summary>
         /// <param name="asymmetricAlgorithm"></param>
         /// <returns></returns>
-        public static bool IsKnownGost3010(this AsymmetricAlgorithm asymmetricAlgorithm)
+        public static bool IsKnownGost3410(this AsymmetricAlgorithm asymmetricAlgorithm)
         {
             // Matches only on the simple type name, not the full name or the inheritance chain. A
             // subclass does not match, while an unrelated type with the same name does.
@@ -29,9 +29,9 @@ namespace ZalroRio.Helpers
         /// </summary>
         /// <param name="asymmetricAlgorithm"></param>
         /// <returns></returns>
-        public static bool IsKnownGost3010_2012_256(this AsymmetricAlgorithm asymmetricAlgorithm)
+        public static bool IsKnownGost3410_2012_256(this AsymmetricAlgorithm asymmetricAlgorithm)
         {
-            // Compares simple type names only, the same as IsKnownGost3010.
+            // Compares simple type names only, the same as IsKnownGost3410.
             var alg = asymmetricAlgorithm.GetType().Name;
             var known = typeof(Gost3410_2012_256).Name;
             if (alg == known)
@@ -44,9 +44,9 @@ namespace ZalroRio.Helpers
         /// </summary>
         /// <param name="asymmetricAlgorithm"></param>
         /// <returns></returns>
-        public static bool IsKnownGost3010_2012_512(this AsymmetricAlgorithm asymmetricAlgorithm)
+        public static bool IsKnownGost3410_2012_512(this AsymmetricAlgorithm asymmetricAlgorithm)
         {
-            // Compares simple type names only, the same as IsKnownGost3010.
+            // Compares simple type names only, the same as IsKnownGost3410.
             var alg = asymmetricAlgorithm.GetType().Name;
             var known = typeof(Gost3410_2012_512).Name;
             if (alg == known)

@@ -108,7 +108,7 @@ namespace ZalroRio.Helpers
         private static IDictionary GetTable(string frameworkProperty, string monoField)
         {
             if (!Helper.IsMono)
-                return (IDictionary)ReflectionHelper.GetPrivateStaticProperyValue<CryptoConfig>(frameworkProperty);
+                return (IDictionary)ReflectionHelper.GetPrivateStaticPropertyValue<CryptoConfig>(frameworkProperty);
 
             CryptoConfig.MapNameToOID("SHA1");
             return (IDictionary)ReflectionHelper.GetPrivateStaticFieldValue<CryptoConfig>(monoField);

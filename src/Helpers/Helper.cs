@@ -67,18 +67,18 @@ namespace ZalroRio.Helpers
 
         public static bool IsCryptoProInstalled()
         {
-            return CanOpenProvider(CryptoProviderDefenitions.CryptoProCSP);
+            return CanOpenProvider(CryptoProviderDefinitions.CryptoProCSP);
         }
 
         /// <summary>
-        /// The first GOST provider type of CryptoProviderDefenitions that this machine can open.
+        /// The first GOST provider type of CryptoProviderDefinitions that this machine can open.
         /// </summary>
         public static int GetDefaultGost3410CspTypeId()
         {
             int[] providerTypes =
             {
-                CryptoProviderDefenitions.CryptoProCSP, CryptoProviderDefenitions.InfotecsCSP,
-                CryptoProviderDefenitions.InfotecsGOST2012_512CSP, CryptoProviderDefenitions.InfotecsGOST2012_1024CSP
+                CryptoProviderDefinitions.CryptoProCSP, CryptoProviderDefinitions.InfotecsCSP,
+                CryptoProviderDefinitions.InfotecsGOST2012_512CSP, CryptoProviderDefinitions.InfotecsGOST2012_1024CSP
             };
             foreach (var providerType in providerTypes)
             {

@@ -8,13 +8,13 @@ namespace ZalroRio.WinAPI
 {
     public class CryptoProviderAlg
     {
-        public const uint HashGost3011_94 = 32798u;
-        public const uint HashGost3011_2013_256 = 32801u;
-        public const uint HashGost3011_2013_512 = 32802u;
+        public const uint HashGost3411_94 = 32798u;
+        public const uint HashGost3411_2012_256 = 32801u;
+        public const uint HashGost3411_2012_512 = 32802u;
 
-        public const uint SignGost3010_2001 = 11811u;
-        public const uint SignGost3010_2013_256 = 11826u;
-        public const uint SignGost3010_2013_512 = 11827u;
+        public const uint SignGost3410_2001 = 11811u;
+        public const uint SignGost3410_2012_256 = 11826u;
+        public const uint SignGost3410_2012_512 = 11827u;
     }
 
 

@@ -15,7 +15,7 @@ namespace ZalroRio.XmlSignature
         public override void SetKey(AsymmetricAlgorithm key)
         {
             // Checks the simple type name before the cast. A Gost3410 subclass is rejected here.
-            if (!key.IsKnownGost3010())
+            if (!key.IsKnownGost3410())
                 throw new ZalroRioException("Gost 3410 has to be supported");
             _key = (Gost3410)key;
         }

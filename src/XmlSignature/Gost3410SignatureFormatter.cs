@@ -15,7 +15,7 @@ namespace ZalroRio.XmlSignature
     /// </summary>
     public override void SetKey(AsymmetricAlgorithm key)
     {
-      if (!AsymmetricAlgorithmHelper.IsKnownGost3010(key))
+      if (!AsymmetricAlgorithmHelper.IsKnownGost3410(key))
       {
         throw new ZalroRioException("Gost 3410 has to be supported");
       }

@@ -10,14 +10,14 @@ namespace ZalroRio.XmlSignature
 
         public override void SetKey(AsymmetricAlgorithm key)
         {
-            if(!AsymmetricAlgorithmHelper.IsKnownGost3010_2012_256(key))
+            if(!AsymmetricAlgorithmHelper.IsKnownGost3410_2012_256(key))
                 throw new ZalroRioException("Gost 3410_2012_256 has to be supported");
             _key = (Gost3410_2012_256)key;
         }
 
         public override void SetHashAlgorithm(string strName)
         {
-            //Should work for Gost3011_2012_256
+            //Should work for Gost3411_2012_256
         }
 
         /// <summary>

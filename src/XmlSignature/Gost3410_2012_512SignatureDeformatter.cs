@@ -14,7 +14,7 @@ namespace ZalroRio.XmlSignature
         /// <inheritdoc />
         public override void SetKey(AsymmetricAlgorithm key)
         {
-            if (!key.IsKnownGost3010_2012_512())
+            if (!key.IsKnownGost3410_2012_512())
                 throw new ZalroRioException("Gost 3410_2012_512 has to be supported");
             // Only the simple type name is checked before the cast.
             _key = (Gost3410_2012_512)key;

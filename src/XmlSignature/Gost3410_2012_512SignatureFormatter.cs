@@ -14,14 +14,14 @@ namespace ZalroRio.XmlSignature
         public override void SetKey(AsymmetricAlgorithm key)
         {
             // Rejects any other key type before the cast below, so the cast cannot throw.
-            if(!AsymmetricAlgorithmHelper.IsKnownGost3010_2012_512(key))
+            if(!AsymmetricAlgorithmHelper.IsKnownGost3410_2012_512(key))
                 throw new ZalroRioException("Gost 3410_2012_512 has to be supported");
             _key = (Gost3410_2012_512)key;
         }
 
         public override void SetHashAlgorithm(string strName)
         {
-            //Should work for Gost3011_2012_512
+            //Should work for Gost3411_2012_512
         }
 
         public override byte[] CreateSignature(byte[] rgbHash)

@@ -7,7 +7,7 @@ namespace ZalroRio.CryptoPro
     /// <summary>
     /// Extension helper for turning a GOST certificate's public key into a CSP blob.
     /// </summary>
-    public static class GostCertificateHeler
+    public static class GostCertificateHelper
     {
         public static byte[] ExtractGostPublicKeyBlob(this X509Certificate2 certificate)
         {

@@ -1,11 +1,8 @@
 namespace ZalroRio.WinAPI
 {
-    public class CryptoProviderDefenitions
+    public class CryptoProviderDefinitions
     {
         public const int InfotecsCSP = 2;
-        /// <summary>
-        /// The comment notes which algorithm family this provider type serves.
-        /// </summary>
         public const int CryptoProCSP = 75; // Gost2001
         public const int InfotecsGOST2012_1024CSP = 78;
         public const int InfotecsGOST2012_512CSP = 77; // 0x4d
