@@ -69,13 +69,13 @@ namespace ZalroRio
     /// Shows the Windows certificate picker; multiple selection is off unless requested, and a
     /// cancelled dialog yields an empty collection.
     /// </summary>
-    public ICertificates Select(object titleParam, object displayStringParam, object multypleParam)
+    public ICertificates Select(object titleParam, object displayStringParam, object multipleParam)
     {
       string title = Helper.GetOptional(titleParam, Convert.ToString, string.Empty);
       string displayString = Helper.GetOptional(displayStringParam, Convert.ToString, string.Empty);
-      bool multyple = Helper.GetOptional(multypleParam, Convert.ToBoolean, false);
+      bool multiple = Helper.GetOptional(multipleParam, Convert.ToBoolean, false);
 
-      return new Certificates(X509Certificate2UI.SelectFromCollection(_certificates, title, displayString, multyple ? X509SelectionFlag.MultiSelection : X509SelectionFlag.SingleSelection));
+      return new Certificates(X509Certificate2UI.SelectFromCollection(_certificates, title, displayString, multiple ? X509SelectionFlag.MultiSelection : X509SelectionFlag.SingleSelection));
     }
 
     /// <summary>

@@ -25,14 +25,14 @@ namespace ZalroRio
         {
             var contentInfo = new ContentInfo(Convert.FromBase64String(Content));
             // The symmetric algorithm is the one set in Algorithm, or the framework's default.
-            var enEnvelopedCms = Algorithm == null
+            var envelopedCms = Algorithm == null
                 ? new EnvelopedCms(contentInfo)
                 : new EnvelopedCms(contentInfo, new AlgorithmIdentifier(new System.Security.Cryptography.Oid(Algorithm.Oid), Algorithm.KeyLength));
 
             var collection = new CmsRecipientCollection(SubjectIdentifierType.IssuerAndSerialNumber, Recipients.NativeCertificates);
-            enEnvelopedCms.Encrypt(collection);
+            envelopedCms.Encrypt(collection);
 
-            return Convert.ToBase64String(enEnvelopedCms.Encode());
+            return Convert.ToBase64String(envelopedCms.Encode());
         }
 
         public void Decrypt(string envelopedMessage)
@@ -59,7 +59,7 @@ namespace ZalroRio
 
         #endregion
 
-        #region Propertis all implements
+        #region Properties
         
         public string Content { get; set; }
         public Certificates Recipients { get; set; }

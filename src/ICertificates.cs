@@ -20,7 +20,7 @@ namespace ZalroRio
 		/// validOnly is optional, so COM callers may leave it out.
 		/// </summary>
 		ICertificates Find(int findType, object value, [Optional] object validOnly);
-		ICertificates Select([Optional] object title, [Optional] object displayString, [Optional] object multyple);
+		ICertificates Select([Optional] object title, [Optional] object displayString, [Optional] object multiple);
 		void Add(ICertificate certificate);
 		void Remove(ICertificate certificate);
 	}

@@ -101,7 +101,7 @@ namespace ZalroRio
         {
             try
             {
-                return SignIternal(certificate, certificate.PrivateKey);
+                return SignInternal(certificate, certificate.PrivateKey);
             }
             catch (ZalroRioException)
             {
@@ -115,7 +115,7 @@ namespace ZalroRio
 
         public string[] SignWitPrivateKey(IAsymmetricAlgorithmIdentifier privateKey)
         {
-            return SignIternal(null, privateKey);
+            return SignInternal(null, privateKey);
         }
 
         public bool Verify()
@@ -132,7 +132,7 @@ namespace ZalroRio
             return signatureElements.All(signatureElement => VerifySignatureElement(signedXml, signatureElement));
         }
 
-        private string[] SignIternal(ICertificate certificate, IAsymmetricAlgorithmIdentifier privateKey)
+        private string[] SignInternal(ICertificate certificate, IAsymmetricAlgorithmIdentifier privateKey)
         {
             if (!_references.Any())
             {

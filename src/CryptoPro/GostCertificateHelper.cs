@@ -20,8 +20,7 @@ namespace ZalroRio.CryptoPro
 
             // Both the key value and the encoded parameters are needed, because the parameters
             // carry the curve and hash set.
-            var csp = CspBlobAsnDecoder.DecodePublicKeyObject(certificate.PublicKey.EncodedKeyValue.RawData, certificate.PublicKey.EncodedParameters.RawData);
-            return csp;
+            return CspBlobAsnDecoder.DecodePublicKeyObject(certificate.PublicKey.EncodedKeyValue.RawData, certificate.PublicKey.EncodedParameters.RawData);
         }
     }
 }

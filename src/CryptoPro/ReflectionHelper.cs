@@ -95,8 +95,7 @@ namespace ZalroRio.CryptoPro
         /// <returns></returns>
         public static object GetPrivateProperty<T>(T target, string name)
         {
-            var property = typeof(T).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target, new object[] { });
-            return property;
+            return typeof(T).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target, new object[] { });
         }
 
         /// <summary>
@@ -108,9 +107,8 @@ namespace ZalroRio.CryptoPro
         public static object GetPrivateStaticPropertyValue<T>(string name)
         {
             // Used by CryptoConfigHelper to reach CryptoConfig's internal algorithm tables.
-            var property = typeof(T).GetProperty(name, BindingFlags.Static | BindingFlags.NonPublic)
+            return typeof(T).GetProperty(name, BindingFlags.Static | BindingFlags.NonPublic)
                 .GetValue(null, new object[] { });
-            return property;
         }
 
         /// <summary>

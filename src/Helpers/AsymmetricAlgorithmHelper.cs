@@ -17,11 +17,7 @@ namespace ZalroRio.Helpers
         {
             // Matches only on the simple type name, not the full name or the inheritance chain. A
             // subclass does not match, while an unrelated type with the same name does.
-            var alg = asymmetricAlgorithm.GetType().Name;
-            var known = typeof(Gost3410).Name;
-            if (alg == known)
-                return true;
-            return false;
+            return asymmetricAlgorithm.GetType().Name == typeof(Gost3410).Name;
         }
 
         /// <summary>
@@ -32,11 +28,7 @@ namespace ZalroRio.Helpers
         public static bool IsKnownGost3410_2012_256(this AsymmetricAlgorithm asymmetricAlgorithm)
         {
             // Compares simple type names only, the same as IsKnownGost3410.
-            var alg = asymmetricAlgorithm.GetType().Name;
-            var known = typeof(Gost3410_2012_256).Name;
-            if (alg == known)
-                return true;
-            return false;
+            return asymmetricAlgorithm.GetType().Name == typeof(Gost3410_2012_256).Name;
         }
 
         /// <summary>
@@ -47,11 +39,7 @@ namespace ZalroRio.Helpers
         public static bool IsKnownGost3410_2012_512(this AsymmetricAlgorithm asymmetricAlgorithm)
         {
             // Compares simple type names only, the same as IsKnownGost3410.
-            var alg = asymmetricAlgorithm.GetType().Name;
-            var known = typeof(Gost3410_2012_512).Name;
-            if (alg == known)
-                return true;
-            return false;
+            return asymmetricAlgorithm.GetType().Name == typeof(Gost3410_2012_512).Name;
         }
     }
 }

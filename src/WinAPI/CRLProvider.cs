@@ -58,8 +58,8 @@ namespace ZalroRio.WinAPI
         var crl = (WinCryptoApiInvoke.CRL_INFO)System.Runtime.InteropServices.Marshal.PtrToStructure(crlContext.pCrlInfo, typeof(WinCryptoApiInvoke.CRL_INFO));
 
         crlInfo.Issuer = CertBlobToStr(crl.Issuer);
-        crlInfo.ValidFromDate = FileTimeToDateTine(crl.ThisUpdate);
-        crlInfo.ValidToDate = FileTimeToDateTine(crl.NextUpdate);
+        crlInfo.ValidFromDate = FileTimeToDateTime(crl.ThisUpdate);
+        crlInfo.ValidToDate = FileTimeToDateTime(crl.NextUpdate);
         crlInfo.SerialNumber = string.Empty;
 
         var crlExt = ExtractExtensions(crl.rgExtension, crl.cExtension);
@@ -95,7 +95,7 @@ namespace ZalroRio.WinAPI
           crlInfo.Entries.Add(new CRLInfo.CRLEntry()
           {
             SerialNumber = sn,
-            RevocationDate = FileTimeToDateTine(nativeEntry.RevocationDate),
+            RevocationDate = FileTimeToDateTime(nativeEntry.RevocationDate),
             Extensions = ExtractExtensions(nativeEntry.rgExtension, nativeEntry.cExtension)
           });
         }
@@ -123,14 +123,13 @@ namespace ZalroRio.WinAPI
       var result = new List<CRLInfo.CRLEntry.CRLEntryExtension>();
       foreach (var extension in EnumerateNativeArray<WinCryptoApiInvoke.CERT_EXTENSION>(pExtension, count))
       {
-        var nativeExtention = extension;
-        var data = new byte[nativeExtention.Value.cbData];
-        Marshal.Copy(nativeExtention.Value.pbData, data, 0, data.Length);
+        var data = new byte[extension.Value.cbData];
+        Marshal.Copy(extension.Value.pbData, data, 0, data.Length);
         result.Add(new CRLInfo.CRLEntry.CRLEntryExtension()
         {
-          IsCritical = nativeExtention.fCritical,
+          IsCritical = extension.fCritical,
           RawData = data,
-          Oid = nativeExtention.pszObjId
+          Oid = extension.pszObjId
         });
       }
       return result;
@@ -152,7 +151,7 @@ namespace ZalroRio.WinAPI
     /// <summary>
     /// Joins the two 32-bit halves into one 64-bit value; FromFile Time converts it to local time.
     /// </summary>
-    public static DateTime FileTimeToDateTine(WinCryptoApiInvoke.FILETIME filetime)
+    public static DateTime FileTimeToDateTime(WinCryptoApiInvoke.FILETIME filetime)
     {
       ulong high = (ulong)filetime.dwHighDateTime;
       high <<= 32;

@@ -26,9 +26,7 @@ namespace ZalroRio.WinAPI
     {
         public static CryptoProvider Open(int providerType)
         {
-            CryptoProvider provider = Open(new CspParameters(providerType) { Flags = CspProviderFlags.NoFlags });
-
-            return provider;
+            return Open(new CspParameters(providerType) { Flags = CspProviderFlags.NoFlags });
         }
 
         public static CryptoProvider Open(CspParameters cspParameters)

@@ -28,8 +28,7 @@ namespace ZalroRio.XmlSignature
         /// <inheritdoc />
         public override bool VerifySignature(byte[] rgbHash, byte[] rgbSignature)
         {
-            bool res = _key.VerifyHash(rgbHash, rgbSignature);
-            return res;
+            return _key.VerifyHash(rgbHash, rgbSignature);
         }
     }
 }
