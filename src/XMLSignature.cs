@@ -123,7 +123,7 @@ namespace ZalroRio
             var xmlDocument = (XmlDocument)Helper.ExtractDotNetXmlDocument(SignedContent).Clone();
             var signedXml = new SystematicSignedXml(xmlDocument);
 
-            var signatureElements = xmlDocument.GetElementsByTagName("Signature", "http://www.w3.org/2000/09/xmldsig#").OfType<XmlElement>().ToList();
+            var signatureElements = xmlDocument.GetElementsByTagName("Signature", XmlDsigConstants.XmldsigNamespace).OfType<XmlElement>().ToList();
             if (signatureElements.Count < 1)
             {
                 return false;
@@ -159,30 +159,29 @@ namespace ZalroRio
             var signatureBuilder = new SystematicSignedXml(xmlDocument);
             signatureBuilder.SigningKey = Helper.ExtractDotNetPrivateKeyAlg(privateKey);
 
-            var digestMethod = "http://www.w3.org/2000/09/xmldsig#sha1";
-            var signatureMethod = signatureBuilder.SigningKey is DSA ? "http://www.w3.org/2000/09/xmldsig#dsa-sha1" : "http://www.w3.org/2000/09/xmldsig#rsa-sha1";
+            var digestMethod = SignedXml.XmlDsigSHA1Url;
+            var signatureMethod = signatureBuilder.SigningKey is DSA ? SignedXml.XmlDsigDSAUrl : SignedXml.XmlDsigRSASHA1Url;
             var transforms = new Transform[] { new XmlDsigEnvelopedSignatureTransform(), new XmlDsigExcC14NTransform() };
             if (AsymmetricAlgorithmHelper.IsKnownGost3410(signatureBuilder.SigningKey))
             {
-                digestMethod = "http://www.w3.org/2001/04/xmldsig-more#gostr3411";
-                signatureMethod = "http://www.w3.org/2001/04/xmldsig-more#gostr34102001-gostr3411";
+                digestMethod = XmlDsigConstants.XmlDsigDigestGost3411Url;
+                signatureMethod = XmlDsigConstants.XmlDsigSigGost3410Url;
             }
 
             if (AsymmetricAlgorithmHelper.IsKnownGost3410_2012_256(signatureBuilder.SigningKey))
             {
-                digestMethod = "urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34112012-256";
-                signatureMethod =
-                    "urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34102012-gostr34112012-256";
+                digestMethod = XmlDsigConstants.XmlDsigDigestGost3411_2012_256Urn;
+                signatureMethod = XmlDsigConstants.XmlDsigSigGost3410_2012_256Urn;
             }
 
             if (AsymmetricAlgorithmHelper.IsKnownGost3410_2012_512(signatureBuilder.SigningKey))
             {
-                digestMethod = "urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34112012-512";
-                signatureMethod = "urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34102012-gostr34112012-512";
+                digestMethod = XmlDsigConstants.XmlDsigDigestGost3411_2012_512Urn;
+                signatureMethod = XmlDsigConstants.XmlDsigSigGost3410_2012_512Urn;
             }
 
             signatureBuilder.SignedInfo.SignatureMethod = signatureMethod;
-            signatureBuilder.SignedInfo.CanonicalizationMethod = "http://www.w3.org/2001/10/xml-exc-c14n#";
+            signatureBuilder.SignedInfo.CanonicalizationMethod = SignedXml.XmlDsigExcC14NTransformUrl;
 
             AddReferencesToSignature(references, xmlDocument, nsm, signatureBuilder, digestMethod, transforms);
 
@@ -207,8 +206,8 @@ namespace ZalroRio
             {
                 if (ReverseSignatureValue)
                 {
-                    prevTransform = CryptoConfigHelper.GetTypeByKey("http://www.w3.org/2001/10/xml-exc-c14n#");
-                    CryptoConfig.AddAlgorithm(typeof(XmlDsigExcC14NWithDirectDigestTransform), "http://www.w3.org/2001/10/xml-exc-c14n#");
+                    prevTransform = CryptoConfigHelper.GetTypeByKey(SignedXml.XmlDsigExcC14NTransformUrl);
+                    CryptoConfig.AddAlgorithm(typeof(XmlDsigExcC14NWithDirectDigestTransform), SignedXml.XmlDsigExcC14NTransformUrl);
                 }
 
                 signatureBuilder.ComputeSignature(XmlDsigPrefix, ReverseSignatureValue);
@@ -217,7 +216,7 @@ namespace ZalroRio
             {
                 if (prevTransform != null)
                 {
-                    CryptoConfig.AddAlgorithm(prevTransform, "http://www.w3.org/2001/10/xml-exc-c14n#");
+                    CryptoConfig.AddAlgorithm(prevTransform, SignedXml.XmlDsigExcC14NTransformUrl);
                 }
             }
 
@@ -335,7 +334,7 @@ namespace ZalroRio
                 var qualifyingPropertiesElement = qualifyingPropertiesBuilder.Build(XmlDsigPrefix, XadesPrefix);
                 var dataObject = new DataObject();
                 var newDoc = new XmlDocument();
-                var obj = (XmlElement)newDoc.AppendChild(newDoc.CreateElement(XmlDsigPrefix, "Object", "http://www.w3.org/2000/09/xmldsig#"));
+                var obj = (XmlElement)newDoc.AppendChild(newDoc.CreateElement(XmlDsigPrefix, "Object", XmlDsigConstants.XmldsigNamespace));
                 obj.AppendChild(newDoc.ImportNode(qualifyingPropertiesElement, true));
                 dataObject.LoadXml(obj);
                 signedXml.Signature.ObjectList.Add(dataObject);

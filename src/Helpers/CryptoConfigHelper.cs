@@ -20,23 +20,23 @@ namespace ZalroRio.Helpers
             // Maps XML-DSig algorithm URIs to these types in CryptoConfig's private name table, so
             // CryptoConfig.CreateFromName and HashAlgorithm.Create resolve them. Later calls
             // overwrite existing entries.
-            Add("urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr3411",
+            Add(XmlDsigConstants.XmlDsigDigestGost3411Urn,
                 typeof(Algorithms.Gost3411));
-            Add("http://www.w3.org/2001/04/xmldsig-more#gostr3411",
+            Add(XmlDsigConstants.XmlDsigDigestGost3411Url,
                 typeof(Algorithms.Gost3411));
-            Add("urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34112012-256",
+            Add(XmlDsigConstants.XmlDsigDigestGost3411_2012_256Urn,
                 typeof(Algorithms.Gost3411_2012_256));
-            Add("urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34112012-512",
+            Add(XmlDsigConstants.XmlDsigDigestGost3411_2012_512Urn,
                 typeof(Algorithms.Gost3411_2012_512));
             // Both the cpxmlsec URN and the xmldsig-more URI map to the same description type, so
             // signatures that use either identifier resolve.
-            Add("urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34102001-gostr3411",
+            Add(XmlDsigConstants.XmlDsigSigGost3410Urn,
                 typeof(Gost3410SignatureDescription));
-            Add("http://www.w3.org/2001/04/xmldsig-more#gostr34102001-gostr3411",
+            Add(XmlDsigConstants.XmlDsigSigGost3410Url,
                 typeof(Gost3410SignatureDescription));
-            Add("urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34102012-gostr34112012-256",
+            Add(XmlDsigConstants.XmlDsigSigGost3410_2012_256Urn,
                 typeof(Gost3410_2012_256SignatureDescription));
-            Add("urn:ietf:params:xml:ns:cpxmlsec:algorithms:gostr34102012-gostr34112012-512",
+            Add(XmlDsigConstants.XmlDsigSigGost3410_2012_512Urn,
                 typeof(Gost3410_2012_512SignatureDescription));
 
             // OIDs are registered under both the short names and the full type names, so a lookup

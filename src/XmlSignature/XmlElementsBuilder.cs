@@ -23,7 +23,7 @@ namespace ZalroRio.XmlSignature
         public XmlElement AddXmlDsigElement(XmlElement element, string name)
         {
             XmlElement xmlElement;
-            var xmlDsigNamespaceUri = "http://www.w3.org/2000/09/xmldsig#";
+            var xmlDsigNamespaceUri = XmlDsigConstants.XmldsigNamespace;
             // An empty prefix makes XMLDSig elements use the default namespace instead of an empty
             // prefix.
             if (string.IsNullOrEmpty(_xmldsigNamespacePrefix))
