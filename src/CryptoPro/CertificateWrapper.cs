@@ -1,6 +1,5 @@
 using System.Security;
 using System.Security.Permissions;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using ZalroRio.Algorithms;
 using ZalroRio.Helpers;
@@ -20,37 +19,31 @@ namespace ZalroRio.CryptoPro
             {
                 // Only when the certificate has no key object yet, so a key that was already
                 // injected is never replaced.
-                AsymmetricAlgorithm wrapper = null;
                 var gostAlg = new Gost3410();
                 // The blob comes from decoding the certificate's own key bytes and parameters, so
                 // no key container is opened here.
                 gostAlg.ImportCspBlob(certificate.ExtractGostPublicKeyBlob());
-                wrapper = gostAlg;
 
                 // Inject the Gost key into the public key object
-                X509Certificate2Helper.SetPublicKey(certificate, wrapper);
+                X509Certificate2Helper.SetPublicKey(certificate, gostAlg);
             }
             // These checks are separate ifs rather than else-ifs; since the OIDs differ, at most
             // one branch can run.
             if (certificate.PublicKey.Oid.Value == "1.2.643.7.1.1.1.1"  && ReflectionHelper.GetPrivateFieldValue<System.Security.Cryptography.X509Certificates.PublicKey>(certificate.PublicKey, X509Certificate2Helper.PublicKeyField) == null)
             {
-                AsymmetricAlgorithm wrapper = null;
                 var gostAlg = new Gost3410_2012_256();
                 gostAlg.ImportCspBlob(certificate.ExtractGostPublicKeyBlob());
-                wrapper = gostAlg;
 
                 // Inject the Gost key into the public key object
-                X509Certificate2Helper.SetPublicKey(certificate, wrapper);
+                X509Certificate2Helper.SetPublicKey(certificate, gostAlg);
             }
             if (certificate.PublicKey.Oid.Value == "1.2.643.7.1.1.1.2"  && ReflectionHelper.GetPrivateFieldValue<System.Security.Cryptography.X509Certificates.PublicKey>(certificate.PublicKey, X509Certificate2Helper.PublicKeyField) == null)
             {
-                AsymmetricAlgorithm wrapper = null;
                 var gostAlg = new Gost3410_2012_512();
                 gostAlg.ImportCspBlob(certificate.ExtractGostPublicKeyBlob());
-                wrapper = gostAlg;
 
                 // Inject the Gost key into the public key object
-                X509Certificate2Helper.SetPublicKey(certificate, wrapper);
+                X509Certificate2Helper.SetPublicKey(certificate, gostAlg);
             }
 
         }
@@ -64,8 +57,8 @@ namespace ZalroRio.CryptoPro
                 // Get CSP for this Gost key container 
                 var cspObject = X509Certificate2Helper.GetPrivateKeyCspParameters(certificate);
                 // The key is bound to the certificate's container, not to a copy of the key.
-                AsymmetricAlgorithm wrapper = new Gost3410(cspObject);
-                ((Gost3410) wrapper).PreloadContainer();
+                var wrapper = new Gost3410(cspObject);
+                wrapper.PreloadContainer();
                 // Inject the Gost key pair into the private key certificate object
                 X509Certificate2Helper.SetPrivateKey(certificate, wrapper);
             }
@@ -75,8 +68,8 @@ namespace ZalroRio.CryptoPro
             {
                 // Get CSP for this Gost key container 
                 var cspObject = X509Certificate2Helper.GetPrivateKeyCspParameters(certificate);
-                AsymmetricAlgorithm wrapper = new Gost3410_2012_256(cspObject);
-                ((Gost3410_2012_256) wrapper).PreloadContainer();
+                var wrapper = new Gost3410_2012_256(cspObject);
+                wrapper.PreloadContainer();
                 // Inject the Gost key pair into the private key certificate object
                 X509Certificate2Helper.SetPrivateKey(certificate, wrapper);
             }
@@ -86,8 +79,8 @@ namespace ZalroRio.CryptoPro
             {
                 // Get CSP for this Gost key container 
                 var cspObject = X509Certificate2Helper.GetPrivateKeyCspParameters(certificate);
-                AsymmetricAlgorithm wrapper = new Gost3410_2012_512(cspObject);
-                ((Gost3410_2012_512) wrapper).PreloadContainer();
+                var wrapper = new Gost3410_2012_512(cspObject);
+                wrapper.PreloadContainer();
                 // Inject the Gost key pair into the private key certificate object
                 X509Certificate2Helper.SetPrivateKey(certificate, wrapper);
             }

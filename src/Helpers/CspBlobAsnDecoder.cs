@@ -4,6 +4,7 @@ using CryptoPro.Asn1;
 using CryptoPro.Asn1.Gost28147_89_EncryptionSyntax;
 using CryptoPro.Asn1.GostR3410_2001_PKISyntax;
 using Com.Objsys.Asn1.Runtime;
+using ZalroRio.WinAPI;
 
 namespace ZalroRio.Helpers
 {
@@ -66,7 +67,7 @@ namespace ZalroRio.Helpers
       encodedPublicBlob[1] = 32;
       // BitConverter writes in machine byte order, which is little-endian on the Windows platforms
       // this targets.
-      Array.Copy(BitConverter.GetBytes(11811), 0, encodedPublicBlob, 4, 4);
+      Array.Copy(BitConverter.GetBytes(CryptoProviderAlg.SignGost3410_2001), 0, encodedPublicBlob, 4, 4);
       Array.Copy(BitConverter.GetBytes(826753357), 0, encodedPublicBlob, 8, 4);
       Array.Copy(BitConverter.GetBytes(512), 0, encodedPublicBlob, 12, 4);
       Array.Copy(encodedParameters, 0, encodedPublicBlob, 16, encodedParameters.Length);
@@ -128,8 +129,7 @@ namespace ZalroRio.Helpers
         }
         val[j] = n;
       }
-      var obj = new Asn1ObjectIdentifier(val);
-      return obj;
+      return new Asn1ObjectIdentifier(val);
     }
 
     /// <summary>
