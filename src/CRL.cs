@@ -100,8 +100,8 @@ namespace ZalroRio
             // Without a caller value the download waits 10000 ms, that is 10 seconds.
             var timeOut = Helper.GetOptional(timeOutParam, Convert.ToInt32, 10000);
 
-            var webRequestHandler = new WebDownload(timeOut);
-            var crl = webRequestHandler.DownloadData(new Uri(url));
+            var webClient = new WebDownload(timeOut);
+            var crl = webClient.DownloadData(new Uri(url));
 
             SetCrlInfo(CRLProvider.ExtractCRLInfo(crl));
         }
@@ -149,9 +149,9 @@ namespace ZalroRio
         /// Replaces both the parsed info and the item view together so the two always describe the
         /// same list; a null Entries here throws after _crlInfo is already replaced.
         /// </summary>
-        private void SetCrlInfo(CRLInfo extractCRLInfo)
+        private void SetCrlInfo(CRLInfo crlInfo)
         {
-            _crlInfo = extractCRLInfo;
+            _crlInfo = crlInfo;
 
             var crlItems = new List<CRLItem>();
 

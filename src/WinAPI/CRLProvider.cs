@@ -78,14 +78,12 @@ namespace ZalroRio.WinAPI
 
         foreach (var entry in EnumerateNativeArray<WinCryptoApiInvoke.CRL_ENTRY>(crl.rgCRLEntry, crl.cCRLEntry))
         {
-          var nativeEntry = entry;
-
           var sn = string.Empty;
 
           // Serial numbers are stored least significant byte first, so each byte is prepended;
           // bytes 01 02 become "0201".
-          IntPtr ptr = nativeEntry.SerialNumber.pbData;
-          for (int i = 0; i < nativeEntry.SerialNumber.cbData; i++)
+          IntPtr ptr = entry.SerialNumber.pbData;
+          for (int i = 0; i < entry.SerialNumber.cbData; i++)
           {
             var b = Marshal.ReadByte(ptr);
             sn = b.ToString("X").PadLeft(2, '0') + sn;
@@ -95,8 +93,8 @@ namespace ZalroRio.WinAPI
           crlInfo.Entries.Add(new CRLInfo.CRLEntry()
           {
             SerialNumber = sn,
-            RevocationDate = FileTimeToDateTime(nativeEntry.RevocationDate),
-            Extensions = ExtractExtensions(nativeEntry.rgExtension, nativeEntry.cExtension)
+            RevocationDate = FileTimeToDateTime(entry.RevocationDate),
+            Extensions = ExtractExtensions(entry.rgExtension, entry.cExtension)
           });
         }
       }
@@ -139,17 +137,17 @@ namespace ZalroRio.WinAPI
     /// Walks a native array of count items by struct size; the pointer and count must describe
     /// valid memory.
     /// </summary>
-    public static IEnumerable<T> EnumerateNativeArray<T>(IntPtr pExtension, int count)
+    public static IEnumerable<T> EnumerateNativeArray<T>(IntPtr pItem, int count)
     {
       for (int i = 0; i < count; i++)
       {
-        yield return (T)Marshal.PtrToStructure(pExtension, typeof(T));
-        pExtension += Marshal.SizeOf(typeof(T));
+        yield return (T)Marshal.PtrToStructure(pItem, typeof(T));
+        pItem += Marshal.SizeOf(typeof(T));
       }
     }
 
     /// <summary>
-    /// Joins the two 32-bit halves into one 64-bit value; FromFile Time converts it to local time.
+    /// Joins the two 32-bit halves into one 64-bit value; FromFileTime converts it to local time.
     /// </summary>
     public static DateTime FileTimeToDateTime(WinCryptoApiInvoke.FILETIME filetime)
     {
