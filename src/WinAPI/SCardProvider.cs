@@ -27,11 +27,11 @@ namespace ZalroRio.WinAPI
 
             public static Context Open(WinSmartCardAPIInvoke.SCOPE scope)
             {
-                Context hContext = new Context();
+                Context context = new Context();
 
                 // SCardEstablishContext writes the handle through a pointer, so a pointer-sized
                 // unmanaged slot is allocated to receive it.
-                IntPtr ppContext = Marshal.AllocHGlobal(Marshal.SizeOf(hContext._hContext));
+                IntPtr ppContext = Marshal.AllocHGlobal(Marshal.SizeOf(context._hContext));
 
                 try
                 {
@@ -41,14 +41,14 @@ namespace ZalroRio.WinAPI
 
                     // Copied out before the finally frees the slot; if the call failed,
                     // CheckLastError has already thrown and the handle stays zero.
-                    hContext._hContext = Marshal.ReadIntPtr(ppContext);
+                    context._hContext = Marshal.ReadIntPtr(ppContext);
                 }
                 finally
                 {
                     Marshal.FreeHGlobal(ppContext);
                 }
 
-                return hContext;
+                return context;
             }
 
             public void Close()
@@ -98,14 +98,14 @@ namespace ZalroRio.WinAPI
         /// </summary>
         public static string[] ListReaders()
         {
-            using (Context hContext = Context.Open(WinSmartCardAPIInvoke.SCOPE.User))
+            using (Context context = Context.Open(WinSmartCardAPIInvoke.SCOPE.User))
             {
                 uint bufferSize;
 
                 // First call passes a null buffer to learn the required size of the multi-string
                 // of reader names.
                 WinSmartCardAPIInvoke.CheckLastError(
-                    WinSmartCardAPIInvoke.SCardListReaders(hContext.ContextPtr, null, System.IntPtr.Zero, out bufferSize)
+                    WinSmartCardAPIInvoke.SCardListReaders(context.ContextPtr, null, System.IntPtr.Zero, out bufferSize)
                 );
 
                 byte[] buffer = new byte[bufferSize];
@@ -117,7 +117,7 @@ namespace ZalroRio.WinAPI
                 try
                 {
                     WinSmartCardAPIInvoke.CheckLastError(
-                        WinSmartCardAPIInvoke.SCardListReaders(hContext.ContextPtr, null, pbBuffer.AddrOfPinnedObject(), out bufferSize)
+                        WinSmartCardAPIInvoke.SCardListReaders(context.ContextPtr, null, pbBuffer.AddrOfPinnedObject(), out bufferSize)
                     );
 
                     // The result is a list of names, each ending in a zero character, with one
@@ -138,26 +138,26 @@ namespace ZalroRio.WinAPI
         /// <summary>
         /// Проверяет, вставлена ли смарт карта в указанный считыватель
         /// </summary>
-        /// <param name="cardName">Имя считывателя</param>
+        /// <param name="readerName">Имя считывателя</param>
         /// <returns>true если карта вставлена и false если нет</returns>
-        public static bool IsCardInside(string cardName)
+        public static bool IsCardInside(string readerName)
         {
-            using (Context hContext = Context.Open(WinSmartCardAPIInvoke.SCOPE.User))
+            using (Context context = Context.Open(WinSmartCardAPIInvoke.SCOPE.User))
             {
                 IntPtr hConnection;
                 uint dwActiveProtocol;
 
                 // Connecting in shared mode is the probe: a connection succeeds only when a card
                 // is present, without locking other users out.
-                uint retValue = WinSmartCardAPIInvoke.SCardConnect(hContext.ContextPtr,
-                                                                   cardName,
+                uint retValue = WinSmartCardAPIInvoke.SCardConnect(context.ContextPtr,
+                                                                   readerName,
                                                                    (uint)WinSmartCardAPIInvoke.CardAccessMode.Shared,
                                                                    (uint)WinSmartCardAPIInvoke.CardProtocol.T0 | (uint)WinSmartCardAPIInvoke.CardProtocol.T1,
                                                                    out hConnection,
                                                                    out dwActiveProtocol);
                 //2148532240 - SCARD_E_NOT_READY
                 //2148532329 - SCARD_W_REMOVED_CARD
-                if (((uint)retValue == 2148532240u) || ((uint)retValue == 2148532329u))
+                if ((retValue == 2148532240u) || (retValue == 2148532329u))
                     return false;
 
                 // Any other failure, such as an unknown reader name, is raised as an exception
