@@ -319,7 +319,7 @@ namespace ZalroRio
                         signedPropertiesReference.AddTransform(transform);
                     }
 
-                    signedPropertiesReference.Type = "http://uri.etsi.org/01903/v1.1.1#SignedProperties";
+                    signedPropertiesReference.Type = XadesConstants.XadesSignedPropertiesRef;
                     if (string.IsNullOrEmpty(signedXml.Signature.Id))
                     {
                         signedXml.Signature.Id = "sign-" + Guid.NewGuid().ToString("N");
@@ -377,17 +377,17 @@ namespace ZalroRio
             }
         }
 
-        private static bool VerifySignatureElement(SystematicSignedXml signedXml, XmlElement selectSingleNode)
+        private static bool VerifySignatureElement(SystematicSignedXml signedXml, XmlElement signatureElement)
         {
-            signedXml.LoadXml(selectSingleNode);
+            signedXml.LoadXml(signatureElement);
             signedXml.SignedInfo.CanonicalizationMethodObject.PropagatedNamespaces.Add(
-                selectSingleNode.Prefix,
-                selectSingleNode.NamespaceURI);
+                signatureElement.Prefix,
+                signatureElement.NamespaceURI);
 
             var keysInfo = new List<X509Certificate2>();
-            foreach (KeyInfoClause t in signedXml.KeyInfo)
+            foreach (KeyInfoClause clause in signedXml.KeyInfo)
             {
-                var x509 = t as KeyInfoX509Data;
+                var x509 = clause as KeyInfoX509Data;
                 if (x509 != null)
                 {
                     foreach (X509Certificate2 certificate in x509.Certificates)
@@ -399,13 +399,13 @@ namespace ZalroRio
                     continue;
                 }
 
-                var referenceKeyUri = LookupForReferenceElementAndGetUri(t.GetXml());
+                var referenceKeyUri = LookupForReferenceElementAndGetUri(clause.GetXml());
                 if (!string.IsNullOrEmpty(referenceKeyUri) && referenceKeyUri.IndexOf('\'') < 0)
                 {
-                    var nsm = XmlHelper.BuildNamespaceManager(selectSingleNode.OwnerDocument);
+                    var nsm = XmlHelper.BuildNamespaceManager(signatureElement.OwnerDocument);
                     var xPath = string.Format(
                         "//*[@wsu:Id='{0}']", referenceKeyUri.TrimStart('#'));
-                    var keyElement = XmlHelper.GetSingleElementByXPath(selectSingleNode.OwnerDocument, xPath, nsm);
+                    var keyElement = XmlHelper.GetSingleElementByXPath(signatureElement.OwnerDocument, xPath, nsm);
                     if (keyElement != null)
                     {
                         var certificateBytes = Convert.FromBase64String(keyElement.InnerText);
@@ -436,10 +436,10 @@ namespace ZalroRio
                 var child = node as XmlElement;
                 if (child != null)
                 {
-                    var lookupForReferenceElementAndGetUri = LookupForReferenceElementAndGetUri(child);
-                    if (lookupForReferenceElementAndGetUri != null)
+                    var uri = LookupForReferenceElementAndGetUri(child);
+                    if (uri != null)
                     {
-                        return lookupForReferenceElementAndGetUri;
+                        return uri;
                     }
                 }
             }
