@@ -36,7 +36,7 @@ namespace ZalroRio
         #region Implementation of IDOMDocument
         public bool Load(string xml)
         {
-            bool b = true;
+            bool loaded = true;
 
             // In async mode the call returns true at once and XmlDocument changes later; text that
             // does not load leaves the document as it was.
@@ -61,12 +61,12 @@ namespace ZalroRio
                 }
                 catch (Exception)
                 {
-                    b = false;
+                    loaded = false;
                 }
             }
 
 
-            return b;
+            return loaded;
         }
 
         /// <summary>

@@ -13,8 +13,6 @@ namespace ZalroRio.XmlSignature
     /// </summary>
     public class XadesQualifyingPropertiesBuilder
     {
-        private const string XadesNamespaceUri = "http://uri.etsi.org/01903/v1.1.1#";
-
         private readonly string _hashAlgorithmUri;
         private string _signedId;
         private string _signatureId;
@@ -60,7 +58,7 @@ namespace ZalroRio.XmlSignature
             var builder = new XmlElementsBuilder(xmldsigNamespacePrefix, xadesNamespacePrefix);
 
             var xmlDoc = new XmlDocument();
-            var xadesQualifyingPropertiesElement = xmlDoc.CreateElement(xadesNamespacePrefix, "QualifyingProperties", XadesNamespaceUri);
+            var xadesQualifyingPropertiesElement = xmlDoc.CreateElement(xadesNamespacePrefix, "QualifyingProperties", XadesConstants.XadesNamespace);
             xmlDoc.AppendChild(xadesQualifyingPropertiesElement);
 
             // Target is written only when a signature id was set.

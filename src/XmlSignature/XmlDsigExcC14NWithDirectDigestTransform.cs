@@ -13,11 +13,11 @@ namespace ZalroRio.XmlSignature
         {
             // Reads the whole canonicalized output into memory. The UTF-8 decode and re-encode
             // turns invalid byte sequences into replacement characters before hashing.
-            using (BinaryReader stream = new BinaryReader((Stream)GetOutput()))
+            using (BinaryReader reader = new BinaryReader((Stream)GetOutput()))
             {
-                byte[] bytes = stream.ReadBytes((int) stream.BaseStream.Length);
-                string keyInfoString = Encoding.UTF8.GetString(bytes);
-                bytes = Encoding.UTF8.GetBytes(keyInfoString);
+                byte[] bytes = reader.ReadBytes((int) reader.BaseStream.Length);
+                string canonicalText = Encoding.UTF8.GetString(bytes);
+                bytes = Encoding.UTF8.GetBytes(canonicalText);
                 hash.ComputeHash(bytes);
                 // Returns the value of the hash object's Hash property after ComputeHash.
                 return hash.Hash;

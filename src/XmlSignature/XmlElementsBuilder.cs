@@ -9,8 +9,6 @@ namespace ZalroRio.XmlSignature
     /// </summary>
     public class XmlElementsBuilder
     {
-        private const string XadesNamespaceUri = "http://uri.etsi.org/01903/v1.1.1#";
-
         private readonly string _xadesNamespacePrefix;
         private readonly string _xmldsigNamespacePrefix;
 
@@ -23,17 +21,16 @@ namespace ZalroRio.XmlSignature
         public XmlElement AddXmlDsigElement(XmlElement element, string name)
         {
             XmlElement xmlElement;
-            var xmlDsigNamespaceUri = XmlDsigConstants.XmldsigNamespace;
             // An empty prefix makes XMLDSig elements use the default namespace instead of an empty
             // prefix.
             if (string.IsNullOrEmpty(_xmldsigNamespacePrefix))
             {
-                xmlElement = element.OwnerDocument.CreateElement(name, xmlDsigNamespaceUri);
+                xmlElement = element.OwnerDocument.CreateElement(name, XmlDsigConstants.XmldsigNamespace);
                 element.AppendChild(xmlElement);
             }
             else
             {
-                xmlElement = element.OwnerDocument.CreateElement(_xmldsigNamespacePrefix, name, xmlDsigNamespaceUri);
+                xmlElement = element.OwnerDocument.CreateElement(_xmldsigNamespacePrefix, name, XmlDsigConstants.XmldsigNamespace);
                 element.AppendChild(xmlElement);
             }
             
@@ -42,7 +39,7 @@ namespace ZalroRio.XmlSignature
 
         public XmlElement AddXadesElement(XmlElement element, string name)
         {
-            var xmlElement = element.OwnerDocument.CreateElement(_xadesNamespacePrefix, name, XadesNamespaceUri);
+            var xmlElement = element.OwnerDocument.CreateElement(_xadesNamespacePrefix, name, XadesConstants.XadesNamespace);
             element.AppendChild(xmlElement);
             return xmlElement;
         }
