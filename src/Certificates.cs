@@ -49,8 +49,7 @@ namespace ZalroRio
     {
       if (!_internalCache.ContainsKey(index))
       {
-        var nativeCert = _certificates[index];
-        _internalCache.Add(index, new Certificate(nativeCert));
+        _internalCache.Add(index, new Certificate(_certificates[index]));
       }
       return _internalCache[index];
     }
