@@ -92,9 +92,9 @@ namespace ZalroRio.Algorithms
                 return gost3410CryptoServiceProvider.SignHash(hash);
             }
 
-            CspGost3410 gostServiceProvider = (CspGost3410)_asymmetricAlgorithm;
+            CspGost3410 cspGost3410 = (CspGost3410)_asymmetricAlgorithm;
             // The CspGost3410 path signs the precomputed GOST 34.11 hash value.
-            return gostServiceProvider.SignDataGost3411HashValue(hash);
+            return cspGost3410.SignDataGost3411HashValue(hash);
         }
 
         /// <summary>
@@ -111,8 +111,8 @@ namespace ZalroRio.Algorithms
                 return gost3410CryptoServiceProvider.VerifySignature(hash, signature);
             }
 
-            CspGost3410 gostServiceProvider = (CspGost3410)_asymmetricAlgorithm;
-            return gostServiceProvider.VerifyGost3411HashSignature(hash, signature);
+            CspGost3410 cspGost3410 = (CspGost3410)_asymmetricAlgorithm;
+            return cspGost3410.VerifyGost3411HashSignature(hash, signature);
 
         }
 
